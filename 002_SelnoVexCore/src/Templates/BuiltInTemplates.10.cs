@@ -273,10 +273,6 @@ public static partial class BuiltInTemplates
         return d;
     }
 
-    /// <summary>The shop types offered when picking designs for a shop.</summary>
-    public static IReadOnlyList<string> ShopTypes { get; } =
-        new[] { ShopGrocery, "Food & drink", "Fashion & accessories", "Gift shop", "Book shop", "Pharmacy", "Electronics", "Garden centre" };
-
     /// <summary>The shops wearing a template: its own tags, falling back to its category.</summary>
     public static IReadOnlyList<string> ShopsFor(Gallery g) =>
         g.Shops is { Length: > 0 } ? g.Shops

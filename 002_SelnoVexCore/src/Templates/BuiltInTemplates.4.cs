@@ -8,7 +8,7 @@
  * by a .NET custom format pattern after a pipe.
  */
 using SelnoVex.Core.Model;
-using SelnoVex.Core.Stock;
+//TMP using SelnoVex.Core.Stock;
 
 namespace SelnoVex.Core.Templates;
 
