@@ -338,7 +338,7 @@ CREATE TABLE IF NOT EXISTS print_history(id INTEGER PRIMARY KEY AUTOINCREMENT, t
     /// A null or non-positive id, or an id with no matching row, inserts a new template and returns
     /// the new id. An update keeps the created time and refreshes only updated.
     /// </summary>
-    public long SaveTemplate(long? id, LabelDocument doc, byte[]? thumbnail)
+    public long SaveTemplate(long? id, LabelDocument doc, byte[]? thumbnail = null)
     {
         // Local time; on insert the same value fills both created and updated.
         var now = Iso(DateTime.Now);
@@ -591,7 +591,7 @@ CREATE TABLE IF NOT EXISTS print_history(id INTEGER PRIMARY KEY AUTOINCREMENT, t
     public List<AppUser> ListUsers() => Query("SELECT * FROM users ORDER BY name COLLATE NOCASE", r => new AppUser
     {
         Id = (long)r["id"], Name = Str(r, "name"),
-        Role = Enum.TryParse<UserRole>(Str(r, "role"), out var ur) ? ur : UserRole.Operator,
+        Role = Enum.TryParse<UserRole>(Str(r, "role"), out var ur) ? ur : UserRole.Staff,
         PinHash = Str(r, "pin_hash"), Active = Convert.ToInt64(r["active"]) != 0
     });
 

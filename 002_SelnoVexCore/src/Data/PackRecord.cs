@@ -39,4 +39,8 @@ public sealed class PackRecord
     public string Reduction { get; set; } = "";
     public string TraceRef { get; set; } = "";
     public long? TotalId { get; set; }
+
+    /// <summary>The net weight for lists and the audit trail, e.g. "452 g" or "1.250 kg".</summary>
+    public string NetText => SelnoVex.Core.Weighing.PackCalculator.FormatWeight(NetG);
+    public string TotalText => Total?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) ?? "";
 }

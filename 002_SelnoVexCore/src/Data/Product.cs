@@ -26,4 +26,48 @@ public class Product
     public DateTime Updated { get; set; }
     public DateTime? PriceChanged { get; set; }
     public Dictionary<string, string> Extra { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>The field keys held in the standard columns.</summary>
+    public static readonly string[] StandardFields =
+    {
+        "sku", "barcode", "name", "description", "size", "price", "was_price", "offer",
+        "unit_qty", "unit", "ingredients", "allergens", "category", "supplier"
+    };
+
+    /// <summary>Extra as the JSON object stored in the extra column.</summary>
+    public string ExtraJson => JsonSerializer.Serialize(Extra);
+
+    /// <summary>Sets a standard field by key, or else the extra column of that key. Null is stored as "".</summary>
+    public void SetField(string key, string? value)
+    {
+        value ??= "";
+        switch (key.ToLowerInvariant())
+        {
+            case "sku": Sku = value; break;
+            case "barcode": Barcode = value; break;
+            case "name": Name = value; break;
+            case "description": Description = value; break;
+            case "size": Size = value; break;
+            case "price": Price = value; break;
+            case "was_price": WasPrice = value; break;
+            case "offer": Offer = value; break;
+            case "unit_qty": UnitQty = value; break;
+            case "unit": Unit = value; break;
+            case "ingredients": Ingredients = value; break;
+            case "allergens": Allergens = value; break;
+            case "category": Category = value; break;
+            case "supplier": Supplier = value; break;
+            default: Extra[key] = value; break;
+        }
+    }
+
+    /// <summary>The product as one field row: the extra columns, then the standard fields.</summary>
+    public Dictionary<string, string> ToRow()
+    {
+        var row = new Dictionary<string, string>(Extra, StringComparer.OrdinalIgnoreCase);
+        string[] values = { Sku, Barcode, Name, Description, Size, Price, WasPrice, Offer, UnitQty, Unit,
+                            Ingredients, Allergens, Category, Supplier };
+        for (int i = 0; i < StandardFields.Length; i++) row[StandardFields[i]] = values[i];
+        return row;
+    }
 }

@@ -19,7 +19,7 @@ public sealed class AppUser
 {
     public long Id { get; set; }
     public string Name { get; set; } = "";
-    public UserRole Role { get; set; } = UserRole.Operator;
+    public UserRole Role { get; set; } = UserRole.Staff;
     public string PinHash { get; set; } = "";
     public bool Active { get; set; } = true;
 }

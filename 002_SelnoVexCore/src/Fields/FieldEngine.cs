@@ -142,7 +142,7 @@ public static class FieldEngine
                 if (decimal.TryParse(args[2], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var numeric))
                     quantity = numeric;
                 else
-                    quantity = ProductCodes.StandardUnit(Lookup(args[2], ctx)).Quantity;
+                    quantity = ProductCodes.StandardUnit(Lookup(args[2], ctx)).factor;
             }
             // A missing price or a pack of zero gives "" instead of null, so the token is blanked
             // rather than left as literal text. The value is rounded to four places.
@@ -150,7 +150,7 @@ public static class FieldEngine
         }
 
         if (lower.StartsWith("unitname:"))
-            return ProductCodes.StandardUnit(Lookup(expr[9..].Trim(), ctx)).Name;
+            return ProductCodes.StandardUnit(Lookup(expr[9..].Trim(), ctx)).unit;
 
         var value = Lookup(expr, ctx);
         return value == null ? null : (object)value;

@@ -11,5 +11,6 @@ public class BarcodeElement : LabelElement
     public Symbology Symbology { get; set; } = Symbology.Code128;
     public int ModuleDots { get; set; } = 2;
     public bool ShowText { get; set; } = true;
+    public double TextSizePt { get; set; } = 8;
     public bool FitWidth { get; set; }
 }

@@ -33,6 +33,12 @@ public abstract class LabelElement
 
     /// <summary>When set, the element prints only if this field has a value.</summary>
     public string PrintIfField { get; set; } = "";
+
+    public Rotation Rotation { get; set; }
+    /// <summary>Elements sharing a group id move and select together.</summary>
+    public string? GroupId { get; set; }
+    public bool Locked { get; set; }
+    public bool Visible { get; set; } = true;
 }
 
 /// <summary>Marks a property the designer's property panel shows, with its group and caption.</summary>

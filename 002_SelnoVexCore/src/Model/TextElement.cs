@@ -11,6 +11,10 @@ public class TextElement : LabelElement
     public string FontFamily { get; set; } = "Arial";
     public double FontSizePt { get; set; } = 10;
     public bool Bold { get; set; }
+    public bool Italic { get; set; }
+    public bool Strikethrough { get; set; }
+    /// <summary>White text on a black box.</summary>
+    public bool Inverse { get; set; }
     public TextAlign Align { get; set; }
     public VerticalAlign VAlign { get; set; }
     public TextFit Fit { get; set; }

@@ -647,7 +647,7 @@ public static class ZplImport
                 Bold = (st.FontSet ? st.FontName : st.CfName) == '0',
                 Align = st.Block ? st.BlockAlign switch { 'C' => TextAlign.Center, 'R' => TextAlign.Right, _ => TextAlign.Left } : TextAlign.Left,
                 VAlign = VerticalAlign.Top,
-                Fit = st.Block ? TextFit.Shrink : TextFit.Grow,
+                Fit = st.Block ? TextFit.WrapAndShrink : TextFit.None,
                 Inverse = st.Reverse,
                 Rotation = RotationOf(o),
             };

@@ -151,7 +151,7 @@ public static partial class BuiltInTemplates
         d.Elements.Add(T("Name", "{name}", 3, 2, 70, 12, 14, bold: true, fit: TextFit.WrapAndShrink));
         // The box spans y 15 to 35 and holds the four macro cells below, whose value and label
         // rows run from 17 to 32.
-        d.Elements.Add(Box(3, 15, 70, 20, 0.4, inside: 1));                      // nutrition box
+        d.Elements.Add(Box(3, 15, 70, 20, 0.4, r: 1));                      // nutrition box
         // four macro cells
         string[] hdr = { "kcal", "Protein", "Carbs", "Fat" };
         string[] val = { "{kcal}", "{protein}g", "{carbs}g", "{fat}g" };
@@ -192,7 +192,7 @@ public static partial class BuiltInTemplates
         d.Elements.Add(T("Colour", "{colour}", 3, 10, 50, 6, 10, fit: TextFit.ShrinkToFit));
         // The frame spans 55 to 73 across and 2 to 20 down. The "UK" title, from y 3 to 7, and the
         // big size value, from 7 to 19, both sit inside it.
-        d.Elements.Add(Box(55, 2, 18, 18, 0.6, inside: 2));                                   // size cell
+        d.Elements.Add(Box(55, 2, 18, 18, 0.6, r: 2));                                   // size cell
         d.Elements.Add(T("UK title", "UK", 55, 3, 18, 4, 7, bold: true, align: TextAlign.Center, fit: TextFit.ShrinkToFit));
         d.Elements.Add(T("UK", "{uk}", 55, 7, 18, 12, 24, bold: true, align: TextAlign.Center, fit: TextFit.ShrinkToFit));
         d.Elements.Add(T("EU", "EU {eu}", 3, 17, 30, 6, 10, fit: TextFit.ShrinkToFit));

@@ -22,7 +22,7 @@ public static partial class BuiltInTemplates
     public static LabelDocument ButcherPack()
     {
         var doc = Doc("Butcher — weighed pack 58×60", WeighCategory, 58, 60, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 2, 1.5, 54, 8, 13, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1.5, 54, 8, 13, bold: true, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Diet / origin", "{diet}  {origin}", 2, 9.5, 54, 4, 7));
         doc.Elements.Add(Line(2, 14, 54));
         doc.Elements.Add(T("Weight caption", "Net weight", 2, 15, 17, 3.5, 6));
@@ -45,7 +45,7 @@ public static partial class BuiltInTemplates
         doc.Elements.Add(T("Packed / batch", "Packed {packed}  Batch {batch}  No. {pack_no}", 2, 39, 54, 3.5, 6));
         // Gated on scale_barcode, so a pack without a scale code prints no bars instead of an
         // empty EAN-13.
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 6, 43, 46, 16, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 6, 43, 46, 16, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -53,7 +53,7 @@ public static partial class BuiltInTemplates
     public static LabelDocument PickAndMix()
     {
         var doc = Doc("Pick and mix 50×40", WeighCategory, 50, 40, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 46, 6, 11, bold: true, align: TextAlign.Center, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 46, 6, 11, bold: true, align: TextAlign.Center, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Net weight", "{net_weight}", 2, 7.5, 15, 6, 10, bold: true));
         // Same grouping as the butcher layout: the per-kg rate follows total_price, so weight
         // alone remains when there is no price.
@@ -61,7 +61,7 @@ public static partial class BuiltInTemplates
         doc.Elements.Add(Show(T("Total price", "{total_price}", 31, 6.5, 17, 7.5, 15, bold: true, align: TextAlign.Right), "total_price"));
         doc.Elements.Add(T("Allergens", "{diet}", 2, 14.5, 46, 3.5, 6, align: TextAlign.Center));
         doc.Elements.Add(T("Best before", "{date_label} {date_mark}", 2, 18, 46, 3.5, 6.5, bold: true, align: TextAlign.Center));
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 22, 40, 17, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 22, 40, 17, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -69,7 +69,7 @@ public static partial class BuiltInTemplates
     public static LabelDocument NutsFixed()
     {
         var doc = Doc("Nuts fixed-weight bag 58×40", WeighCategory, 58, 40, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 54, 7, 12, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 54, 7, 12, bold: true, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Nominal", "{nominal}", 2, 8.5, 22, 7, 14, bold: true));
         // Set up directly so it can use a symbol font for the ℮ glyph and Fit None, which keeps
         // the glyph at 14 pt instead of fitting it to the box. It prints only when the estimark
@@ -79,9 +79,9 @@ public static partial class BuiltInTemplates
         // Only the total is price-gated here; the nominal quantity and the ℮ mark still print when
         // there is no price.
         doc.Elements.Add(Show(T("Price", "{total_price}", 32, 8, 24, 8, 18, bold: true, align: TextAlign.Right), "total_price"));
-        doc.Elements.Add(T("Ingredients", "{ingredients}", 2, 16, 54, 6, 6, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Ingredients", "{ingredients}", 2, 16, 54, 6, 6, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Dates", "{date_label}: {date_mark}   Batch {batch}", 2, 22.5, 54, 3.5, 6.5, bold: true));
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 8, 26.5, 42, 13, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 8, 26.5, 42, 13, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -89,14 +89,14 @@ public static partial class BuiltInTemplates
     public static LabelDocument CheesePack()
     {
         var doc = Doc("Cheese / deli counter 60×40", WeighCategory, 60, 40, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 56, 6.5, 12, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 56, 6.5, 12, bold: true, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Net weight", "Net {net_weight}", 2, 8, 20, 5, 9, bold: true));
         // Per-kg rate and total are both tied to total_price, matching the other weighed layouts.
         doc.Elements.Add(Show(T("Price per kg", "{price_per_kg}", 22, 8, 16, 5, 7, align: TextAlign.Center), "total_price"));
         doc.Elements.Add(Show(T("Total price", "{total_price}", 38, 7, 20, 7, 15, bold: true, align: TextAlign.Right), "total_price"));
         doc.Elements.Add(T("Storage", "{storage}", 2, 14.5, 56, 3.5, 6));
         doc.Elements.Add(T("Use by", "{date_label}: {date_mark}", 2, 18, 56, 4, 8, bold: true));
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 9, 22.5, 42, 17, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 9, 22.5, 42, 17, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -109,12 +109,12 @@ public static partial class BuiltInTemplates
         var doc = Doc("Counted pack 50×30", WeighCategory, 50, 30,
             "name,piece_count,total_price,date_label,date_mark,batch,scale_barcode,net_weight\n" +
             "Vegetable Samosas,12,£4.80,Use by,29/10/2026,261026-4410,0244104004803,612 g");
-        doc.Elements.Add(T("Product name", "{name}", 2, 1, 46, 5.5, 10, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1, 46, 5.5, 10, bold: true, fit: TextFit.WrapAndShrink));
         // The count prints with a fixed suffix, so the sample's 12 gives "12 pieces".
         doc.Elements.Add(T("Pieces", "{piece_count} pieces", 2, 6.5, 26, 6, 12, bold: true));
         doc.Elements.Add(Show(T("Total price", "{total_price}", 28, 6, 20, 7, 14, bold: true, align: TextAlign.Right), "total_price"));
         doc.Elements.Add(T("Use by", "{date_label} {date_mark} · {batch}", 2, 13, 46, 3.5, 6));
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 16.5, 40, 13, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 16.5, 40, 13, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -124,10 +124,10 @@ public static partial class BuiltInTemplates
         // Nothing here reads total_price or price_per_kg, so no price ever appears on this layout,
         // whatever the row holds. Only the barcode remains data-gated.
         var doc = Doc("Weight only (no price) 50×30", WeighCategory, 50, 30, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 2, 1, 46, 5.5, 10, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 2, 1, 46, 5.5, 10, bold: true, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Net weight", "Net weight {net_weight}", 2, 6.5, 46, 6, 12, bold: true));
         doc.Elements.Add(T("Use by", "{date_label} {date_mark} · Batch {batch}", 2, 13, 46, 3.5, 6));
-        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 16.5, 40, 13, showText: true), "scale_barcode"));
+        doc.Elements.Add(Show(B("{scale_barcode}", Symbology.EAN13, 5, 16.5, 40, 13, text: true), "scale_barcode"));
         return doc;
     }
 
@@ -135,7 +135,7 @@ public static partial class BuiltInTemplates
     public static LabelDocument WholesaleCase()
     {
         var doc = Doc("Wholesale case 100×75", WeighCategory, 100, 75, WeighSample);
-        doc.Elements.Add(T("Product name", "{name}", 3, 2, 94, 10, 20, bold: true, wrap: TextFit.WrapAndShrink));
+        doc.Elements.Add(T("Product name", "{name}", 3, 2, 94, 10, 20, bold: true, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(Line(3, 13, 94, 0.5));
         doc.Elements.Add(T("Weight caption", "NET WEIGHT", 3, 14.5, 30, 4, 7));
         doc.Elements.Add(T("Batch caption", "BATCH", 36, 14.5, 30, 4, 7));
@@ -151,7 +151,7 @@ public static partial class BuiltInTemplates
         // three decimals, and (10) batch. Under (3103), net_kg6 must be six digits, so 1.234 kg
         // becomes 001234. Batch is variable-length and comes last, so no separator has to follow
         // it. This barcode is not passed through Show, so no field gate is set on it here.
-        doc.Elements.Add(B("(01){gtin}(3103){net_kg6}(10){batch}", Symbology.GS1_128, 3, 38, 94, 34, showText: true));
+        doc.Elements.Add(B("(01){gtin}(3103){net_kg6}(10){batch}", Symbology.GS1_128, 3, 38, 94, 34, text: true));
         return doc;
     }
 

@@ -18,7 +18,7 @@ namespace SelnoVex.Core.Templates;
 public static partial class BuiltInTemplates
 {
     /// <summary>One gallery card.</summary>
-    public sealed partial record Gallery(string Name, string Category, string Description,Func<LabelDocument> Create, string[]? Shops = null);
+    public sealed partial record Gallery(string Name, string Category, string Description,Func<LabelDocument> Create, params string[] Shops);
 
     /// <summary>
     /// Built once, when the type is first initialised: the inline cards keep their written order,

@@ -20,7 +20,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Clothing swing tag",
-            category: "Retail",
+            cat: "Retail",
             w: 40, h: 70, data: Clothes);
         // The 6 mm hole starts at X 17, so its centre is 17 + 3 = 20 mm, the middle of the 40 mm
         // tag.
@@ -46,7 +46,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Jar / jam label",
-            category: "Food",
+            cat: "Food",
             w: 60, h: 40, data: Jars);
         // The border is inset 1.5 mm on every side: 1.5 + 57 + 1.5 = 60 and 1.5 + 37 + 1.5 = 40,
         // the full label size.
@@ -68,7 +68,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Bakery / cake label",
-            category: "Food",
+            cat: "Food",
             w: 80, h: 50, data: Cakes);
         doc.Elements.Add(T("Name", "{name}", 3, 2, 50, 8, 16, bold: true, TextAlign.Left, TextFit.ShrinkToFit));
         doc.Elements.Add(T("Price", "{price|money}", 52, 2, 25, 8, 16, bold: true, TextAlign.Right, TextFit.ShrinkToFit));
@@ -94,7 +94,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Address label",
-            category: "Office",
+            cat: "Office",
             w: 62, h: 29, data: Addresses);
         // Three rows stack down the 29 mm label: name 2 to 8, address 8.5 to 20.5, postcode 21 to
         // 27.
@@ -109,7 +109,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Address label large",
-            category: "Office",
+            cat: "Office",
             w: 89, h: 36, data: Addresses);
         // The sender line is a fixed 4 mm row at 6 pt. The rule at Y 6 separates it from the
         // recipient block, which starts at 7.5.
@@ -126,7 +126,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Name badge",
-            category: "Office",
+            cat: "Office",
             w: 90, h: 55, data: Badges);
         // The filled box covers the top 12 mm across the full 90 mm width. That is the same
         // rectangle as the inverse header text that follows, which sets its own background and
@@ -157,9 +157,9 @@ public static partial class BuiltInTemplates
         var doc = Sized(
             Doc(
                 name: "Round thank-you sticker",
-                category: "Round",
+                cat: "Round",
                 w: 40, h: 40, data: ""),
-            w: 40, h: 40, gap: 3, corner: 20);
+            w: 40, h: 40, gap: 3, radius: 20);
         // The ring is inset 2 mm: 2 + 36 + 2 = 40, so it is concentric with the round label.
         doc.Elements.Add(new ShapeElement { Name = "Ring", Shape = ShapeKind.Ellipse, X = 2, Y = 2, W = 36, H = 36, StrokeMm = 0.6 });
         doc.Elements.Add(T("Thank you", "Thank you", 6, 10, 28, 10, 18, bold: true, TextAlign.Center, TextFit.ShrinkToFit));
@@ -178,9 +178,9 @@ public static partial class BuiltInTemplates
         var doc = Sized(
             Doc(
                 name: "Round 'freshly made' sticker",
-                category: "Round",
+                cat: "Round",
                 w: 50, h: 50, data: ""),
-            w: 50, h: 50, gap: 3, corner: 25);
+            w: 50, h: 50, gap: 3, radius: 25);
         // The ring is inset 2 mm (2 + 46 + 2 = 50) with a heavier 1 mm stroke.
         doc.Elements.Add(new ShapeElement { Name = "Ring", Shape = ShapeKind.Ellipse, X = 2, Y = 2, W = 46, H = 46, StrokeMm = 1.0 });
         doc.Elements.Add(T("Top", "FRESHLY", 8, 9, 34, 7, 14, bold: true, TextAlign.Center, TextFit.ShrinkToFit));
@@ -195,7 +195,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Carton / box label",
-            category: "Logistics",
+            cat: "Logistics",
             w: 100, h: 50, data: Cartons);
         // The gap is changed on the stock Doc created. The parcel, location and ticket methods set
         // 3 mm in the same way.
@@ -222,7 +222,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Small parcel label",
-            category: "Logistics",
+            cat: "Logistics",
             w: 100, h: 100, data: Parcels);
         doc.Stock.GapMm = 3;
 
@@ -249,7 +249,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Warehouse location",
-            category: "Logistics",
+            cat: "Logistics",
             w: 102, h: 76, data: Locations);
         doc.Stock.GapMm = 3;
         // The location code is the dominant element, 30 mm tall at a 72 pt starting size. The same
@@ -267,7 +267,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Event ticket",
-            category: "Office",
+            cat: "Office",
             w: 100, h: 50, data: Tickets);
         doc.Stock.GapMm = 3;
 
@@ -339,7 +339,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "A4 barcode labels (65-up)",
-            category: "Sheets",
+            cat: "Sheets",
             w: 38.1, h: 21.2, data: Groceries);
         // This replaces the stock Doc built, with zero gap and a 1 mm corner. Placement on the
         // page comes from Sheet.
@@ -370,7 +370,7 @@ public static partial class BuiltInTemplates
         // elements below merge price, sku and metal from it.
         var doc = Doc(
             name: "Jewellery barbell tag",
-            category: "Retail",
+            cat: "Retail",
             w: 72, h: 10,
             data: "name,price,sku,metal\nGold hoop earrings,89.00,JW-1042,9ct\nSilver chain 18in,35.00,JW-2210,925\nDiamond stud pair,249.00,JW-3307,18ct");
         doc.Stock.CornerRadiusMm = 1;
@@ -390,7 +390,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Reduced to clear",
-            category: "Retail",
+            cat: "Retail",
             w: 50, h: 25, data: Groceries);
         doc.Elements.Add(new TextElement
         {
@@ -416,7 +416,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Shelf ticket 3 × 1.5 in",
-            category: "Retail",
+            cat: "Retail",
             w: 76, h: 38, data: Groceries);
         doc.Elements.Add(T("Product name", "{name}", 2.5, 2, 71, 7, 13, bold: true, TextAlign.Left, TextFit.ShrinkToFit));
         doc.Elements.Add(T("Size", "{size}", 2.5, 9, 30, 5, 9, false, TextAlign.Left, TextFit.ShrinkToFit));
@@ -441,7 +441,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc(
             name: "Product label 2 × 1 in",
-            category: "Retail",
+            cat: "Retail",
             w: 51, h: 25, data: Groceries);
         // Name and price share the top row, name on the left and price right-aligned. The EAN-13
         // barcode fills Y 6 to 24 below them.

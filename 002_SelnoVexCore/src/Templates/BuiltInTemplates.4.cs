@@ -8,7 +8,7 @@
  * by a .NET custom format pattern after a pipe.
  */
 using SelnoVex.Core.Model;
-//TMP using SelnoVex.Core.Stock;
+// using SelnoVex.Core.Stock;  (no such namespace; nothing in this file needs it)
 
 namespace SelnoVex.Core.Templates;
 
@@ -133,7 +133,7 @@ public static partial class BuiltInTemplates
             "Chicken Korma,\"MILK, NUTS (almond, cashew)\"\n" +
             "Garlic Naan,\"GLUTEN (wheat), MILK\"\n" +
             "Prawn Puri,\"CRUSTACEANS, GLUTEN (wheat)\"");
-        doc.Elements.Add(Box(1, 1, 48, 28, 0.8, fill: false, radius: 2));
+        doc.Elements.Add(Box(1, 1, 48, 28, 0.8, fill: false, r: 2));
         // The header sets Inverse together with explicit hex BackgroundColor and TextColor values.
         // The returns and PAT headers repeat this pattern.
         doc.Elements.Add(new TextElement { Name = "Header", Text = "ALLERGY ADVICE", X = 1, Y = 1, W = 48, H = 7,
@@ -168,7 +168,7 @@ public static partial class BuiltInTemplates
     public static LabelDocument BagSeal()
     {
         var doc = Doc("Delivery bag seal", "Food", 76, 25, Orders);
-        doc.Elements.Add(Box(1, 1, 74, 23, 0.6, fill: false, radius: 2));
+        doc.Elements.Add(Box(1, 1, 74, 23, 0.6, fill: false, r: 2));
         doc.Elements.Add(T("Sealed", "SEALED FOR YOUR SAFETY", 3, 2.5, 48, 6, 10, bold: true));
         doc.Elements.Add(T("Message", "Do not accept if this seal is broken", 3, 9, 48, 4.5, 7));
         doc.Elements.Add(T("Order", "Order #{order_no} · {now|HH:mm}", 3, 15, 48, 6, 9, bold: true));
@@ -275,7 +275,7 @@ public static partial class BuiltInTemplates
         // placeholders.
         var doc = Doc("Fragile / handle with care", "Logistics", 100, 50, "");
         doc.Stock.GapMm = 3;
-        doc.Elements.Add(Box(1.5, 1.5, 97, 47, 1.2, fill: false, radius: 3));
+        doc.Elements.Add(Box(1.5, 1.5, 97, 47, 1.2, fill: false, r: 3));
         doc.Elements.Add(T("Fragile", "FRAGILE", 5, 4, 90, 20, 44, bold: true, align: TextAlign.Center));
         doc.Elements.Add(T("Handle", "HANDLE WITH CARE · THIS WAY UP ↑", 5, 26, 90, 9, 14, bold: true, align: TextAlign.Center));
         doc.Elements.Add(T("Do not", "Do not drop · Do not stack", 5, 37, 90, 7, 10, align: TextAlign.Center));
@@ -290,7 +290,7 @@ public static partial class BuiltInTemplates
         doc.Elements.Add(T("Location", "{location}", 2, 1, 34, 14, 26, bold: true));
         doc.Elements.Add(T("Zone", "{zone}", 2, 16, 34, 7, 7, false, TextAlign.Left, TextFit.WrapAndShrink));
         // Encodes the same {location} value that is printed in large text on the left half.
-        var bc = B("{location}", Symbology.Code128, 38, 2, 36, 21, barHeightMm: 2, showText: false);
+        var bc = B("{location}", Symbology.Code128, 38, 2, 36, 21, module: 2, text: false);
         bc.FitWidth = true;
         doc.Elements.Add(bc);
         return doc;

@@ -41,19 +41,19 @@ public static partial class BuiltInTemplates
         // Name spans 1.5 to 44.2 mm, leaving 1.5 mm at each side of the sticker, and ShrinkToFit
         // keeps long names inside its 4.5 mm band.
         doc.Elements.Add(T(name: "Name", text: "{name}", x: 1.5, y: 1.0, w: 42.7, h: 4.5,
-            size: 7, bold: true, fit: TextFit.ShrinkToFit));
+            pt: 7, bold: true, fit: TextFit.ShrinkToFit));
         // Price takes the right half, 22 to 44 mm, and Size the left, 1.5 to 21.5 mm, so both
         // share the band under the name without overlapping.
         doc.Elements.Add(T(name: "Price", text: "{price|pence}", x: 22, y: 5.5, w: 22, h: 8,
-            size: 16, bold: true, align: TextAlign.Right, fit: TextFit.ShrinkToFit));
+            pt: 16, bold: true, align: TextAlign.Right, fit: TextFit.ShrinkToFit));
         doc.Elements.Add(T(name: "Size", text: "{size}", x: 1.5, y: 6, w: 20, h: 4,
-            size: 6, fit: TextFit.ShrinkToFit));
+            pt: 6, fit: TextFit.ShrinkToFit));
         // The next line casts the last element to BarcodeElement to set its text size to 5 pt, so
         // this barcode must stay the last element added before that cast; any other element type
         // there would throw InvalidCastException. Its bottom at 24.5 mm sits 0.9 mm above the
         // sticker edge.
         doc.Elements.Add(B(data: "{barcode}", Symbology.EAN13, x: 1.5, y: 14,
-            w: 30, h: 10.5, module: 1, showText: true));
+            w: 30, h: 10.5, module: 1, text: true));
         ((BarcodeElement)doc.Elements[^1]).TextSizePt = 5;
 
         return doc;
@@ -156,7 +156,7 @@ public static partial class BuiltInTemplates
         // Price and barcode share the left column, 3 to 38 mm, while the offer badge and size
         // share the right column, 40 to 60.5 mm.
         doc.Elements.Add(T("Price", "{price|pence}", 3, 10, 35, 14, 24, bold: true, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 3, 26, 35, 18, module: 2, showText: true));
+        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 3, 26, 35, 18, module: 2, text: true));
         // Built directly to set colours, background radius and PrintIfField, which names the same
         // offer field that the text draws on.
         doc.Elements.Add(new TextElement
@@ -179,13 +179,13 @@ public static partial class BuiltInTemplates
             A4(3, 4, 4.5, 7.21, 66.04, 72), radius: 2);
         // The border is inset 2 mm on every side, ending at 61.5 of 63.5 and 70 of 72 mm. It is
         // added first, so it comes before the texts in the element list.
-        doc.Elements.Add(Box(2, 2, 59.5, 68, stroke: 0.5, radius: 3));
+        doc.Elements.Add(Box(2, 2, 59.5, 68, t: 0.5, r: 3));
         doc.Elements.Add(T("Flavour", "{flavour}", 5, 8, 53.5, 18, 16, bold: true,
             align: TextAlign.Center, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Made by", "{made_by}", 5, 27, 53.5, 6, 8, align: TextAlign.Center, fit: TextFit.ShrinkToFit));
         // The divider runs from 15 to 48.5 mm, leaving 15 mm on each side so it sits centred under
         // the centred text.
-        doc.Elements.Add(Line(15, 35, 33.5, thickness: 0.3));
+        doc.Elements.Add(Line(15, 35, 33.5, t: 0.3));
         doc.Elements.Add(T("Weight", "{weight}", 5, 38, 53.5, 7, 11, bold: true,
             align: TextAlign.Center, fit: TextFit.ShrinkToFit));
         doc.Elements.Add(T("Best before", "Best before {today+6m|MM/yyyy}", 5, 47, 53.5, 6, 9,
@@ -225,13 +225,13 @@ public static partial class BuiltInTemplates
             A4(2, 4, 13.1, 4.67, 101.6, 67.7), radius: 2);
         doc.Elements.Add(T("From", "From: Northgate Bakery Ltd, 1 Example Road, Sampletown AB1 2CD",
             3, 2, 93, 4, 6, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(Line(3, 7, 93, thickness: 0.3));
+        doc.Elements.Add(Line(3, 7, 93, t: 0.3));
         doc.Elements.Add(T("To", "TO", 3, 9, 20, 4, 7, bold: true, fit: TextFit.ShrinkToFit));
         doc.Elements.Add(T("Name", "{to_name}", 3, 13, 93, 8, 14, bold: true, fit: TextFit.ShrinkToFit));
         doc.Elements.Add(T("Address", "{to_address}", 3, 22, 93, 22, 11, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Postcode", "{to_postcode|upper}", 3, 44.5, 93, 10, 20, bold: true, fit: TextFit.ShrinkToFit));
         // The tracking barcode spans 56 to 66.5 mm, 1.2 mm above the bottom edge.
-        doc.Elements.Add(B("{tracking}", Symbology.Code128, 3, 56, 93, 10.5, module: 2, showText: false));
+        doc.Elements.Add(B("{tracking}", Symbology.Code128, 3, 56, 93, 10.5, module: 2, text: false));
         return doc;
     }
 
@@ -250,14 +250,14 @@ public static partial class BuiltInTemplates
             fit: TextFit.ShrinkToFit));
         doc.Elements.Add(T("Net quantity", "{net_qty}", 70, 3, 25, 8, 14, bold: true,
             align: TextAlign.Right, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(Line(4, 12, 91, thickness: 0.3));
+        doc.Elements.Add(Line(4, 12, 91, t: 0.3));
         doc.Elements.Add(T("Ingredients", "INGREDIENTS: {ingredients}", 4, 14, 91, 30, 8,
             fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Allergen note", "For allergens, see ingredients in **bold**.",
             4, 44.5, 91, 4, 6, fit: TextFit.ShrinkToFit));
 
         // Nutrition: declaration block per 100 g in a bordered box.
-        doc.Elements.Add(Box(3, 49, 57, 28, stroke: 0.3));
+        doc.Elements.Add(Box(3, 49, 57, 28, t: 0.3));
         // This text box, 4 to 59 by 50 to 76 mm, sits 1 mm inside the bordered box at 3 to 60 by
         // 49 to 77 mm. The embedded newlines put each nutrient on its own line.
         doc.Elements.Add(T("Nutrition", "NUTRITION per 100g\n" +
@@ -297,11 +297,11 @@ public static partial class BuiltInTemplates
         doc.Elements.Add(T("Address", "{to_address}", 4, 21, 91, 22, 13, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(T("Postcode", "{to_postcode|upper}", 4, 44, 91, 16, 34,
             bold: true, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(Line(4, 63, 91, thickness: 0.6));
+        doc.Elements.Add(Line(4, 63, 91, t: 0.6));
         // The barcode runs from 6 to 93 mm across and from 67 to 102 mm down, inside the 4 to 95
         // mm text column.
         doc.Elements.Add(B("{tracking}", Symbology.Code128, 6, 67, 87, 35,
-            module: 3, showText: true));
+            module: 3, text: true));
         doc.Elements.Add(T("Date", "Sent {today|dd/MM/yyyy}", 4, 108, 91, 6, 9, fit: TextFit.ShrinkToFit));
         // From line ends at 134 mm of the 139 mm height.
         doc.Elements.Add(T("From", "From: Northgate Bakery Ltd, 1 Example Road, Sampletown AB1 2CD",
@@ -326,7 +326,7 @@ public static partial class BuiltInTemplates
         // barcode keeps to the left at 4 to 64 by 35 to 57.
         doc.Elements.Add(T("Price", "{price|pence}", 120, 4, 76, 32, 60, bold: true,
             align: TextAlign.Right, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 4, 35, 60, 22, module: 2, showText: true));
+        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 4, 35, 60, 22, module: 2, text: true));
         doc.Elements.Add(new TextElement
         {
             Name = "Offer badge", Text = "{offer}", X = 130, Y = 40, W = 66, H = 15,
@@ -360,12 +360,12 @@ public static partial class BuiltInTemplates
         });
         doc.Elements.Add(T("Tracking text", "{tracking}", 138, 62, 56, 6, 10,
             bold: true, align: TextAlign.Center, fit: TextFit.ShrinkToFit));
-        doc.Elements.Add(Line(8, 88, 184, thickness: 0.6));
+        doc.Elements.Add(Line(8, 88, 184, t: 0.6));
         doc.Elements.Add(T("From", "From: Northgate Bakery Ltd, 1 Example Road, Sampletown AB1 2CD · " +
             "Sent {today|dd/MM/yyyy}", 8, 91, 184, 8, 10, fit: TextFit.ShrinkToFit));
         // The barcode runs from 102 to 138 mm within the 143.5 mm height.
         doc.Elements.Add(B("{tracking}", Symbology.Code128, 8, 102, 184, 36,
-            module: 4, showText: true));
+            module: 4, text: true));
         return doc;
     }
 
@@ -404,7 +404,7 @@ public static partial class BuiltInTemplates
         doc.Elements.Add(T("Ends", "Offer ends {today+7|dddd dd MMMM}", 10, 216,
             179.6, 12, 18, align: TextAlign.Center, fit: TextFit.ShrinkToFit));
         // 60 + 80 = 140, leaving 60 mm on the left and 59.6 mm on the right.
-        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 60, 240, 80, 40, module: 3, showText: true));
+        doc.Elements.Add(B("{barcode}", Symbology.EAN13, 60, 240, 80, 40, module: 3, text: true));
         return doc;
     }
 

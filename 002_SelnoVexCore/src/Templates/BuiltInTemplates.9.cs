@@ -51,7 +51,7 @@ public static partial class BuiltInTemplates
         // as the 21-up label, but through the pence pipe rather than money.
         var d = EdgeSheet("A4 multipurpose 40-up (52.5 × 29.7)", 52.5, 29.7, 4, 10, Groceries);
         d.Elements.Add(T("Name", "{name}", 4, 2.5, 44.5, 5, 8, true, TextAlign.Left, TextFit.ShrinkToFit));
-        d.Elements.Add(B("{barcode}", Symbology.EAN13, 4, 8, 25, 18, showText: true));
+        d.Elements.Add(B("{barcode}", Symbology.EAN13, 4, 8, 25, 18, text: true));
         d.Elements.Add(T("Price", "{price|pence}", 30, 9, 18.5, 10, 16, true, TextAlign.Right, TextFit.ShrinkToFit));
         d.Elements.Add(T("Size", "{size}", 30, 20, 18.5, 4.5, 7, false, TextAlign.Right, TextFit.ShrinkToFit));
         return d;
@@ -176,7 +176,7 @@ public static partial class BuiltInTemplates
         var d = Sheet("A4 labels 48-up (45.7 × 21.2)", 45.7, 21.2, Groceries,
             A4(4, 12, 21.3, 9.75, 48.3, 21.2), 2);
         d.Elements.Add(T("Name", "{name}", 1.5, 1, 42.7, 4.5, 7, true, TextAlign.Left, TextFit.ShrinkToFit));
-        d.Elements.Add(B("{barcode}", Symbology.EAN13, 1.5, 6, 24, 14, showText: true));
+        d.Elements.Add(B("{barcode}", Symbology.EAN13, 1.5, 6, 24, 14, text: true));
         d.Elements.Add(T("Price", "{price|pence}", 26, 7, 18.2, 9, 14, true, TextAlign.Right, TextFit.ShrinkToFit));
         return d;
     }

@@ -139,7 +139,7 @@ public static partial class BuiltInTemplates
     /// <param name="data">The test data text.</param>
     /// <param name="radius">The corner radius in millimetres.</param>
     /// <returns>The sheet document.</returns>
-    private static LabelDocument EdgeSheet(string name, double w, double h, int cols, int rows, string data, double radius = 0)
+    private static LabelDocument EdgeSheet(string name, double w, double h, int cols, int rows, string data = "", double radius = 0)
     {
         // Centres the grid on a 210 × 297 mm A4 sheet by halving the leftover space. For 70 × 37
         // mm labels in 3 columns and 8 rows: top = (297 − 296) / 2 = 0.5 and left = (210 − 210) /
@@ -190,7 +190,7 @@ public static partial class BuiltInTemplates
         d.Elements.Add(T("Unit price", "{unitprice:price,unit_qty,unit|money} per {unitname:unit}", 2, 23, 34, 4, 7.5, fit: TextFit.ShrinkToFit));
         // showText is off for this 7 mm tall barcode but on in DepositShelf, where the barcode
         // gets 15 mm of height.
-        d.Elements.Add(B("{barcode}", Symbology.EAN13, 2, 27.5, 30, 7, showText: false));
+        d.Elements.Add(B("{barcode}", Symbology.EAN13, 2, 27.5, 30, 7, text: false));
         // The badge, member price and member unit line all key on member_price, so a product
         // without a member price leaves them out.
         d.Elements.Add(Only(Badge("Member", "MEMBER PRICE", 44, 1.5, 24, 5, 7.5), "member_price"));
@@ -271,7 +271,7 @@ public static partial class BuiltInTemplates
         d.Elements.Add(T("Size", "{size}", 2, 7.5, 42, 4, 7, fit: TextFit.ShrinkToFit));
         // This barcode runs from 13 to 28 mm down and shows its digits, unlike the shorter one on
         // the unit-price label.
-        d.Elements.Add(B("{barcode}", Symbology.EAN13, 2, 13, 32, 15, showText: true));
+        d.Elements.Add(B("{barcode}", Symbology.EAN13, 2, 13, 32, 15, text: true));
         // The price box holds only the price field. The deposit is a separate field in the badge
         // below, so the two amounts stay as separate figures.
         d.Elements.Add(T("Price", "{price|pence}", 44, 1.5, 24, 12, 22, true, align: TextAlign.Right, fit: TextFit.ShrinkToFit));

@@ -394,7 +394,7 @@ public static partial class BuiltInTemplates
         doc.Stock.GapMm = 3;
         // A border inset 1 mm on every side of the 90 × 55 mm card (1 + 88 + 1 = 90, 1 + 53 + 1 =
         // 55), with 3 mm rounded corners.
-        doc.Elements.Add(Box(1, 1, 88, 53, 0.8, corner: 3));
+        doc.Elements.Add(Box(1, 1, 88, 53, 0.8, r: 3));
         doc.Elements.Add(T("Name", "{name}", 4, 4, 82, 14, 20, bold: true,
             align: TextAlign.Center, fit: TextFit.WrapAndShrink));
         doc.Elements.Add(Line(10, 19, 70, 0.3));

@@ -685,7 +685,7 @@ namespace SelnoVex.Core.Templates
         /// string. The gap between labels is fixed at 2 for every document made here. Width and
         /// height go into WidthMm and HeightMm, so callers pass millimetres.
         /// </summary>
-        private static LabelDocument Doc(string name, string cat, double w, double h, string data) => new()
+        private static LabelDocument Doc(string name, string cat, double w, double h, string data = "") => new()
         {
             Name = name,
             Category = cat,
@@ -725,7 +725,7 @@ namespace SelnoVex.Core.Templates
         /// because VAlign is fixed to Middle and no parameter changes it.
         /// </summary>
         private static TextElement T(string name, string text, double x, double y, double w, double h,
-                                             double pt, bool bold = false,
+                                             double pt = 10, bool bold = false,
                                              TextAlign align = TextAlign.Left,
                                              TextFit fit = TextFit.ShrinkToFit) => new()
                                              {
