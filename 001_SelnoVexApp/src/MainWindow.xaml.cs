@@ -19,7 +19,7 @@ using SelnoVex.App.Dialogs;
 using SelnoVex.App.Views;
 using SelnoVex.Core.Data;
 using SelnoVex.Core.Model;
-using SelnoVex.Core.Rendering;
+// using SelnoVex.Core.Rendering;  (no such namespace; nothing in this file needs it)
 
 namespace SelnoVex.App;
 

@@ -150,7 +150,7 @@ public sealed class CounterWindow : Window
         };
 
         // Fill in.
-        (_c.Direction == CounterDirection.Down ? _down : _up).IsChecked = true;
+        (_c.Direction == CounterDirection.Decremental ? _down : _up).IsChecked = true;
         // Controls are filled before any change handler is attached, so filling does not trigger
         // Refresh; one explicit Refresh runs at the end.
         _step.Text = _c.Step.ToString();
@@ -351,7 +351,7 @@ public sealed class CounterWindow : Window
         // settings hold only the values read before it.
         error = null;
         var c = _c.Clone();
-        c.Direction = _down.IsChecked == true ? CounterDirection.Down : CounterDirection.Up;
+        c.Direction = _down.IsChecked == true ? CounterDirection.Decremental : CounterDirection.Incremental;
         // Step and labels per number must parse as int and be at least 1; "0" and "-2" are both
         // rejected.
         if (!int.TryParse(_step.Text, out var step) || step < 1) { error = "Step must be a whole number of 1 or more."; return c; }
@@ -362,8 +362,8 @@ public sealed class CounterWindow : Window
 
         if (_useLimit.IsChecked != true) c.Limit = null;
         else if (!long.TryParse(_limit.Text, out var limit)) { error = "Start again after needs a whole number."; return c; }
-        else if (c.Direction == CounterDirection.Up ? limit < initial : limit > initial)
-        { error = c.Direction == CounterDirection.Up ? "Start again after must be more than the first number." : "When counting down, start again after must be less than the first number."; return c; }
+        else if (c.Direction == CounterDirection.Incremental ? limit < initial : limit > initial)
+        { error = c.Direction == CounterDirection.Incremental ? "Start again after must be more than the first number." : "When counting down, start again after must be less than the first number."; return c; }
         else c.Limit = limit;
 
         // The format is checked so a typo (commas, letters) is caught here, not silently printed.

@@ -6,8 +6,8 @@
  */
 using SelnoVex.App.Designer;
 using SelnoVex.Core;
-using SelnoVex.Core.Documents;
-using SelnoVex.Core.Geometry;
+// using SelnoVex.Core.Documents;  (no such namespace; nothing in this file needs it)
+// using SelnoVex.Core.Geometry;  (no such namespace; nothing in this file needs it)
 
 namespace SelnoVex.App.Dialogs;
 

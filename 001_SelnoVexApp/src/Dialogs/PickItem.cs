@@ -4,7 +4,7 @@
  * so bound cards refresh.
  */
 using System.ComponentModel;
-using SelnoVex.Core.Geometry;
+// using SelnoVex.Core.Geometry;  (no such namespace; nothing in this file needs it)
 
 namespace SelnoVex.App.Dialogs;
 

@@ -320,7 +320,7 @@ public static class BarcodeService
                 hints[EncodeHintType.CHARACTER_SET] = "UTF-8";
             }
             if (s == Symbology.DataMatrix)
-                hints[EncodeHintType.DATAMATRIX_SHAPE] = SymbolShapeHint.FORCE_SQUARE;
+                hints[EncodeHintType.DATA_MATRIX_SHAPE] = SymbolShapeHint.FORCE_SQUARE;
 
             // Width and height are passed as 0; the grid used is whatever TrimMatrix cuts out of
             // the returned matrix.

@@ -48,7 +48,7 @@ public enum PrintMethod
 
 public enum PrinterConnection
 {
-    WindowsPrinter = 0,
+    UsbRaw = 0,
     Network = 1,
     File = 2,
     WindowsDriver = 3,
