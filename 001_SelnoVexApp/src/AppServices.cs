@@ -51,7 +51,7 @@ public static class AppServices
     }
 
     /// <summary>Short, stable machine code the customer gives to support for a licence.</summary>
-    public static string MachineCode => _machine ??= Licensing.MachineCode.From(ReadMachineId());
+    public static string MachineCode => _machine ??= Core.Licensing.MachineCode.From(ReadMachineId());
     private static string? _machine;
 
     /// <summary>

@@ -50,7 +50,7 @@ public static class BuyPro
     public static void CheckAtStart()
     {
         // Only chase a key where the app is still missing this PC's own key.
-        if (AppServices.License?.State == LicenseState.Valid) return;
+        if (AppServices.License?.State == LicenseState.Licensed) return;
         var pending = AppServices.Db.GetSetting(PendingSetting, "");
         // An empty or unreadable setting, which is what Apply leaves after success, means no
         // purchase is pending.
@@ -101,7 +101,7 @@ public static class BuyPro
                 var key = k.GetString();
                 // A key is accepted only if it verifies against this machine code, and it is
                 // returned in normalised form.
-                if (ShortKey.Verify(key, AppServices.MachineCode).ok)
+                if (ShortKey.Verify(key, AppServices.MachineCode).Ok)
                     return ShortKey.Normalise(key!);
             }
         }

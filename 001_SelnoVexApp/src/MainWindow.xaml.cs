@@ -203,7 +203,7 @@ public partial class MainWindow : Window
             if (pro) ProServices.StartEpos(msg => Dispatcher.BeginInvoke(() => Toast(msg)));
         }
         _wasPro = pro;
-        EditionTag.Text = lic.State == Core.Licensing.LicenseState.Registered ? "PRO"
+        EditionTag.Text = lic.State == Core.Licensing.LicenseState.Licensed ? "PRO"
                         : lic.State == Core.Licensing.LicenseState.Trial ? "PRO TRIAL" : "LITE · FREE";
         ApplyNavLayout();
         UpdateTitle();

@@ -38,7 +38,7 @@ public static class RegisterWindow
         var result = LicenseService.CheckLite(key, AppServices.MachineCode);
         // An invalid key is not stored, so any key already saved stays in place. The check's
         // message goes back to the caller to display.
-        if (result.State != LicenseState.Valid) return result.Message;
+        if (result.State != LicenseState.Lite) return result.Message;
         // Reached only for a valid key. Callers treat the empty string returned at the end as
         // success.
         AppServices.Db.SetSetting("lite_key", key);

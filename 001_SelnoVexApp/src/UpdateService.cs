@@ -28,7 +28,7 @@ public static class UpdateService
     public static bool IsInstalled { get { try { return new UpdateManager(FeedUrl).IsInstalled; } catch { return false; } } }
     public static string? InstalledVersion { get { try { var mgr = new UpdateManager(FeedUrl); return mgr.IsInstalled ? mgr.CurrentVersion?.ToString() : null; } catch { return null; } } }
 
-    public static async Task<string?> CheckAndDownloadAsync(bool quiet)
+    public static async Task<string?> CheckAndDownloadAsync(bool quiet = false)
     {
         // In quiet mode every outcome except a finished download returns null, so callers can show
         // whatever comes back.

@@ -30,7 +30,7 @@ public static class UpgradeWindow
         "As many printers and saved labels as you like, staff sign-in and history"
     };
 
-    public static void ShowFor(Window owner, string feature)
+    public static void ShowFor(Window owner, string feature = "")
     {
         var w = DialogBase.Make(owner, $"SelnoVex Designer Pro", 560);
         var card = new StackPanel { Margin = new Thickness(24) };

@@ -364,12 +364,12 @@ public sealed class LabelCanvas : FrameworkElement
         var unit = Units.Current;
         double mpm = Units.MmPer(unit);
         // Ticks too dense to read at low zoom are thinned to half and whole divisions.
-        int sub = unit == LengthUnit.In ? 8 : unit == LengthUnit.Cm ? 10 : 1;
+        int sub = unit == LengthUnit.Inch ? 8 : unit == LengthUnit.Centimetre ? 10 : 1;
         double tickMm = mpm / sub;
         // Millimetre labels thin out as zoom drops: every 5 ticks at zoom 8 and up, every 10 from
         // zoom 3, otherwise every 20. Other units label every whole unit once a unit spans at
         // least 30 pixels, otherwise every second one.
-        int labelEvery = unit == LengthUnit.Mm
+        int labelEvery = unit == LengthUnit.Millimetre
             ? (_zoom >= 8 ? 5 : _zoom >= 3 ? 10 : 20)
             : mpm * _zoom >= 30 ? 1 : 2;
         // Tick spacing in pixels is tickMm times zoom; below 3 pixels the minor ticks are skipped.
@@ -386,15 +386,15 @@ public sealed class LabelCanvas : FrameworkElement
                 double len;
                 // Millimetres: ticks are 10 pixels long every tenth tick, 7 every fifth and 4
                 // otherwise; sparse rulers keep only every fifth tick.
-                if (unit == LengthUnit.Mm) { mid = true; len = i % 10 == 0 ? 10 : i % 5 == 0 ? 7 : 4; if (sparse && i % 5 != 0) continue; major = true; }
+                if (unit == LengthUnit.Millimetre) { mid = true; len = i % 10 == 0 ? 10 : i % 5 == 0 ? 7 : 4; if (sparse && i % 5 != 0) continue; major = true; }
                 else { major = i % sub == 0; mid = i % (sub / 2) == 0; len = major ? 10 : mid ? 7 : 4; if (sparse && !mid) continue; }
                 double p = i * tickMm * _zoom + .5;
                 if (horizontal) dc.DrawLine(TickPen, new Point(o.X + p, RulerSize - len), new Point(o.X + p, RulerSize));
                 else dc.DrawLine(TickPen, new Point(RulerSize - len, o.Y + p), new Point(RulerSize, o.Y + p));
                 // For non-millimetre units, whole is the unit count, which is only labelled on
                 // major ticks.
-                int whole = unit == LengthUnit.Mm ? i : i / sub;
-                if ((unit == LengthUnit.Mm ? i % labelEvery == 0 : major && whole % labelEvery == 0))
+                int whole = unit == LengthUnit.Millimetre ? i : i / sub;
+                if ((unit == LengthUnit.Millimetre ? i % labelEvery == 0 : major && whole % labelEvery == 0))
                 {
                     var ft = new FormattedText(whole.ToString(), System.Globalization.CultureInfo.InvariantCulture,
                         FlowDirection.LeftToRight, tf, 9, Brushes.DimGray, dip);

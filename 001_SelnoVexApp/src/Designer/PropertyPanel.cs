@@ -295,13 +295,13 @@ namespace SelnoVex.App.Designer
             {
                 Rotation r => $"{(int)r}°",
                 SelnoVex.Core.Model.TextFit.Wrap => "Shrink",
-                SelnoVex.Core.Model.TextFit.WrapShrink => "Wrap + shrink",
-                PrintTarget.RollLabel => "Thermal roll",
-                PrintTarget.A4Sheets => "A4 sheets",
-                SelnoVex.Core.Printing.PrinterConnection.Usb => "USB (raw)",
+                SelnoVex.Core.Model.TextFit.WrapAndShrink => "Wrap + shrink",
+                PrintTarget.ThermalRoll => "Thermal roll",
+                PrintTarget.A4Sheet => "A4 sheets",
+                SelnoVex.Core.Printing.PrinterConnection.UsbRaw => "USB (raw)",
                 SelnoVex.Core.Printing.PrinterConnection.WindowsDriver => "Windows driver",
                 SelnoVex.Core.Printing.PrinterConnection.Network => "Network (IP)",
-                Symbology.Ean13Add5 => "EAN-13 + 5 add-on",
+                Symbology.EAN13_AddOn5 => "EAN-13 + 5 add-on",
                 Enum e => System.Text.RegularExpressions.Regex.Replace(e.ToString().Replace("_", "-"), "(?<=[a-z])(?=[A-Z])", " "),
                 _ => v?.ToString() ?? ""
             };
@@ -334,7 +334,7 @@ namespace SelnoVex.App.Designer
             // units are not metric. Everything else passes through unchanged. The model keeps
             // millimetres, and conversion happens in the Get and Set closures.
             if ((Nullable.GetUnderlyingType(f.Type) ?? f.Type) != typeof(double) || f.Label is null || !f.Label.Contains("(mm)")
-                || Units.Current == UnitsMode.Metric) return f;
+                || Units.Current == LengthUnit.Millimetre) return f;
             // Members not listed here take their FieldDesc defaults in the copy. This only affects
             // double length fields, because other fields returned early. A NaN Min or Max means
             // unbounded and is passed through unconverted.
@@ -540,7 +540,7 @@ namespace SelnoVex.App.Designer
                 // mm but "1.235" in inches.
                 string Format(object? v) => isInt
                     ? Convert.ToString(v, CultureInfo.InvariantCulture) ?? ""
-                    : Convert.ToDouble(v, CultureInfo.InvariantCulture).ToString(length && Units.Current != UnitsMode.Metric ? "0.###" : "0.##", CultureInfo.CurrentCulture);
+                    : Convert.ToDouble(v, CultureInfo.InvariantCulture).ToString(length && Units.Current != LengthUnit.Millimetre ? "0.###" : "0.##", CultureInfo.CurrentCulture);
                 // Works in display units. It clamps to Min and Max when they are not NaN, then
                 // rounds: integers with Math.Round's default midpoint rounding, so 2.5 gives 2,
                 // and doubles to three places. It then stores the value and raises Changed.

@@ -116,7 +116,7 @@ public sealed class CategoriesWindow : Window
     private void Fill(string select = null)
     {
         var items = AppServices.Db.ListCategories()
-            .Select(c => new Item(c.Name, c.Products)).ToList();
+            .Select(c => new Item(c.Name, c.Count)).ToList();
         _list.ItemsSource = items;
         _list.SelectedItem = items.FirstOrDefault(i => string.Equals(i.Name, select, StringComparison.OrdinalIgnoreCase))
                              ?? items.FirstOrDefault();

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.IO;
 
 namespace SelnoVex.App.Dialogs;
 

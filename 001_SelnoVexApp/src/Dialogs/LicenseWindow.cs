@@ -118,12 +118,12 @@ public static class LicenseWindow
         {
             var entered = key.Text.Trim();
             var check = LicenseService.Check(entered, DateTime.Now, DateTime.Now, AppServices.MachineCode);
-            bool badKey = entered.Length > 0 && check.State is LicenseState.Invalid or LicenseState.Expired;
+            bool badKey = entered.Length > 0 && check.State is LicenseState.Invalid or LicenseState.LicenseExpired;
             if (badKey)
             {
                 // The message pinpoints the problem: a wrongly typed character, the wrong
                 // PC, or an expired licence, rather than a bare "invalid".
-                status.Text = check.State == LicenseState.Expired || check.Machine.Length > 0
+                status.Text = check.State == LicenseState.LicenseExpired || check.Machine.Length > 0
                     ? check.Message
                     : ShortKey.LooksLike(entered)
                         ? check.Message
@@ -160,7 +160,7 @@ public static class LicenseWindow
             register.Visibility = lic.IsRegistered ? Visibility.Collapsed : Visibility.Visible;
             trial.Visibility = lic.IsRegistered && !lic.IsPro && !lic.TrialUsed
                 ? Visibility.Visible : Visibility.Collapsed;
-            buy.Visibility = fetch.Visibility = lic.State == LicenseState.LiteUnregistered
+            buy.Visibility = fetch.Visibility = lic.State == LicenseState.Unregistered
                 ? Visibility.Collapsed : Visibility.Visible;
             // Keep the trial banner in step.
             if (Application.Current.MainWindow is MainWindow mw) mw.RefreshLicense();

@@ -18,7 +18,7 @@ namespace SelnoVex.App.Dialogs;
 /// <summary>Start-up sign-in: pick the person and type their PIN.</summary>
 public static class LoginWindow
 {
-    public static AppUser? SignIn(Window? owner)
+    public static AppUser? SignIn(Window? owner = null)
     {
         var users = AppServices.Db.ListUsers().Where(u => u.Active).ToList();
         // With no active users, the dialog is not shown, and the result is the same null as a

@@ -144,7 +144,7 @@ public sealed class PdfLabelsWindow : Window
             ("Bottom half of each page", PdfCropMode.BottomHalf),
             ("Left half", PdfCropMode.LeftHalf),
             ("Right half", PdfCropMode.RightHalf),
-            ("Four per page (2 × 2)", PdfCropMode.TwoByTwo),
+            ("Four per page (2 × 2)", PdfCropMode.Quarters),
         })
             _crop.Items.Add(new ComboBoxItem { Content = t, Tag = m });
         // The first entry is selected before the SelectionChanged handlers are attached further
@@ -155,15 +155,15 @@ public sealed class PdfLabelsWindow : Window
         {
             ("Automatic", PdfRotate.Auto),
             ("Don't turn", PdfRotate.None),
-            ("Quarter turn right", PdfRotate.CW90),
-            ("Quarter turn left", PdfRotate.CCW90),
-            ("Upside down", PdfRotate.Deg180),
+            ("Quarter turn right", PdfRotate.Right90),
+            ("Quarter turn left", PdfRotate.Left90),
+            ("Upside down", PdfRotate.UpsideDown),
         })
             _rotate.Items.Add(new ComboBoxItem { Content = t, Tag = m });
         _rotate.SelectedIndex = 0;
 
         // Only printers that can actually print a label.
-        var printers = AppServices.Db.ListPrinters().Where(p => p.Connection != PrinterConnection.System).ToList();
+        var printers = AppServices.Db.ListPrinters().Where(p => p.Connection != PrinterConnection.WindowsDriver).ToList();
         _printer.ItemsSource = printers;
         // Prefers the printer saved under "pdf_printer" after the last successful print, then the
         // default printer, then the first one; the selection stays null when no printers are
@@ -482,7 +482,7 @@ public sealed class PdfLabelsWindow : Window
             X = 0, Y = 0,
             W = stock.WidthMm, H = stock.HeightMm,
             ImageBase64 = System.Convert.ToBase64String(ms.ToArray()),
-            Mode = ImageMode.MonoThreshold, Threshold = 128, KeepAspect = false
+            Mode = ImageMode.Threshold, Threshold = 128, KeepAspect = false
         });
         return doc;
     }

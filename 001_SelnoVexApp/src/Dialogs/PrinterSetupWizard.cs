@@ -43,7 +43,7 @@ public sealed class PrinterSetupWizard : Window
     /// Working profile that ApplyConnection and Current write into. Callers never get it directly:
     /// Current hands out a JSON copy.
     /// </summary>
-    private readonly PrinterProfile _p = new() { Name = "Label printer", Connection = PrinterConnection.Usb, Port = 9100 };
+    private readonly PrinterProfile _p = new() { Name = "Label printer", Connection = PrinterConnection.UsbRaw, Port = 9100 };
     /// <summary>
     /// Supplies the starting text of the label size boxes and the fallback values that TestStock
     /// uses when a box cannot be parsed.
@@ -420,9 +420,9 @@ public sealed class PrinterSetupWizard : Window
         // any language option is checked. TestStock reads the label size boxes, which still hold
         // the roll defaults at this point.
         page.Children.Add(Line(
-            Action("1. Print TSPL test", () => SendAsync(PrinterLanguage.Tspl, p => PrinterEncoders.TestLabel(p, TestStock())), note),
-            Action("2. Print ZPL test", () => SendAsync(PrinterLanguage.Zpl, p => PrinterEncoders.TestLabel(p, TestStock())), note),
-            Action("3. Print CPCL test", () => SendAsync(PrinterLanguage.Cpcl, p => PrinterEncoders.TestLabel(p, TestStock())), note)));
+            Action("1. Print TSPL test", () => SendAsync(PrinterLanguage.TSPL, p => PrinterEncoders.TestLabel(p, TestStock())), note),
+            Action("2. Print ZPL test", () => SendAsync(PrinterLanguage.ZPL, p => PrinterEncoders.TestLabel(p, TestStock())), note),
+            Action("3. Print CPCL test", () => SendAsync(PrinterLanguage.CPCL, p => PrinterEncoders.TestLabel(p, TestStock())), note)));
         page.Children.Add(note);
 
         page.Children.Add(_tspl);
@@ -487,7 +487,7 @@ public sealed class PrinterSetupWizard : Window
         if (language != null) target.Language = language.Value;
         // Native is only reached here when a language was forced, for example a language test
         // after "Neither" with USB. Such a test is sent as USB instead.
-        if (target.Connection == PrinterConnection.Native) target.Connection = PrinterConnection.Usb;
+        if (target.Connection == PrinterConnection.WindowsDriver) target.Connection = PrinterConnection.UsbRaw;
         // The encoder gets the same copy that is sent, so the job uses the current resolution,
         // offsets, darkness and any forced language.
         await PrinterTransport.SendAsync(target, build(target), "SelnoVex Designer Pro " + what);
@@ -622,7 +622,7 @@ public sealed class PrinterSetupWizard : Window
         }
         else
         {
-            _p.Connection = _neither.IsChecked == true ? PrinterConnection.Native : PrinterConnection.Usb;
+            _p.Connection = _neither.IsChecked == true ? PrinterConnection.WindowsDriver : PrinterConnection.UsbRaw;
             _p.WindowsPrinterName = _winPrinter.SelectedItem as string ?? "";
         }
     }
@@ -634,7 +634,7 @@ public sealed class PrinterSetupWizard : Window
     /// </summary>
     private PrinterProfile Current()
     {
-        _p.Language = _zpl.IsChecked == true ? PrinterLanguage.Zpl : _cpcl.IsChecked == true ? PrinterLanguage.Cpcl : PrinterLanguage.Tspl;
+        _p.Language = _zpl.IsChecked == true ? PrinterLanguage.ZPL : _cpcl.IsChecked == true ? PrinterLanguage.CPCL : PrinterLanguage.TSPL;
         _p.Dpi = _dpi300.IsChecked == true ? 300 : 203;
         _p.Media = _media.SelectedIndex switch { 1 => MediaSensing.BlackMark, 2 => MediaSensing.Continuous, _ => MediaSensing.Gap };
         _p.OffsetXmm = Math.Clamp(D(_ox, 0), -20, 20);

@@ -142,7 +142,7 @@ public partial class TemplatePickerWindow : Window
     /// Read from the radio buttons on every access, so Load and Ok_Click use whichever button is
     /// checked at that moment.
     /// </summary>
-    PrintTarget Target => TargetA4.IsChecked == true ? PrintTarget.A4Sheet : PrintTarget.Thermal;
+    PrintTarget Target => TargetA4.IsChecked == true ? PrintTarget.A4Sheet : PrintTarget.ThermalRoll;
     /// <summary>
     /// The whole list is rebuilt because sizes, groups and search text all depend on the target.
     /// </summary>
@@ -181,7 +181,7 @@ public partial class TemplatePickerWindow : Window
     /// Round stock shows a single diameter, such as "Ø 40 mm round"; other stock uses the usual
     /// width × height text.
     /// </summary>
-    static string SizeLine(double w, double h, bool round) => !round ? Units.Size(w, h) : Units.Current == LengthUnit.Inches ? "Ø " + Units.Format(w) + " in round" : $"Ø {Units.Format(w)} {Units.Suffix()} round";
+    static string SizeLine(double w, double h, bool round) => !round ? Units.Size(w, h) : Units.Current == LengthUnit.Inch ? "Ø " + Units.Format(w) + " in round" : $"Ø {Units.Format(w)} {Units.Suffix()} round";
 
     /// <summary>
     /// Fields the app fills itself, which are left out of the field list shown for a design.
@@ -246,7 +246,7 @@ public partial class TemplatePickerWindow : Window
                 bool round = IsRound(doc.Stock);
                 // On thermal, a warning appears above 108.5 mm, the widest size filter. On A4, the
                 // per-page count is appended, so a PerPage of 12 gives "… · 12 per A4".
-                string extra = target == PrintTarget.Thermal
+                string extra = target == PrintTarget.ThermalRoll
                     ? (resized.Stock.WidthMm > 108.5 ? "⚠ wider than 4 in" : "")
                     : $"{resized.Sheet.PerPage} per A4";
                 string size = SizeLine(resized.Stock.WidthMm, resized.Stock.HeightMm, round) + (extra.Length > 0 ? " · " + extra : "");

@@ -96,7 +96,7 @@ public sealed class ZplImportWindow : Window
 
         // Only printers this app can send ZPL to directly.
         var zebra = AppServices.Db.ListPrinters()
-            .Where(p => p.Language == PrinterLanguage.Zpl && p.Connection is PrinterConnection.RawLan or PrinterConnection.RawUsb)
+            .Where(p => p.Language == PrinterLanguage.ZPL && p.Connection is PrinterConnection.Network or PrinterConnection.UsbRaw)
             .ToList();
         _printer.ItemsSource = zebra;
         // The default printer is preferred, otherwise the first one; with an empty list this is

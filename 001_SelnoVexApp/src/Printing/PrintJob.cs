@@ -12,7 +12,7 @@ public sealed class PrintJob
 {
     public LabelDocument Design { get; set; } = new();
     public long? TemplateId { get; set; }
-    public List<IReadOnlyDictionary<string, string>> Rows { get; set; } = [];
+    public IReadOnlyList<IReadOnlyDictionary<string, string>> Rows { get; set; } = [];
     public List<int> Quantities { get; set; } = [];
     public long CounterStart { get; set; } = 1;
     /// <summary>The counter's rules for this job; null uses the design's own.</summary>

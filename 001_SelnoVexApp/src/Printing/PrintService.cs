@@ -410,7 +410,7 @@ public static class PrintService
 
         // Only sheet-target designs with sheets = true take the sheet layout. PrintAsync passes
         // false, so a sheet design sent to a label printer is rendered one label per page below.
-        if (sheets && job.Design.Target == PrintTarget.Sheet)
+        if (sheets && job.Design.Target == PrintTarget.A4Sheet)
             return PrintSheetsTo(job, printerName);
 
         using var queue = OpenQueue(printerName);
@@ -485,7 +485,7 @@ public static class PrintService
                     // A sheet-target design reaches this line only when sheets is false, and it
                     // renders smoothly at no less than 300 DPI. Other designs use the mono render
                     // at the chosen dpi.
-                    img = job.Design.Target == PrintTarget.Sheet
+                    img = job.Design.Target == PrintTarget.A4Sheet
                         ? Rasterizer.RenderSmooth(job.Design, data, ctr, Math.Max(dpi, 300))
                         : Rasterizer.ToBitmapSource(Rasterizer.Render(job.Design, data, ctr, dpi, warnings));
                     if (!counter) cache[rowIndex] = img;

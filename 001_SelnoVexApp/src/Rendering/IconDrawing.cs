@@ -131,10 +131,10 @@ public static class IconDrawing
             case IconPartKind.Knockout:
                 dc.DrawGeometry(Brushes.White, null, Path(p.Data));
                 break;
-            case IconPartKind.Line:
+            case IconPartKind.Stroke:
                 dc.DrawGeometry(null, Pen(main, p.Width), Path(p.Data));
                 break;
-            case IconPartKind.KnockoutLine:
+            case IconPartKind.KnockoutStroke:
                 dc.DrawGeometry(null, Pen(Brushes.White, p.Width), Path(p.Data));
                 break;
             case IconPartKind.Text:

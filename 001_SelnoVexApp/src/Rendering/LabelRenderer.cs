@@ -140,8 +140,8 @@ public static class LabelRenderer
     {
         var box = BoxPx(e, o);
         // Local content size: for 90/270 rotation the element's W/H swap
-        double lw = (e.Rotation is Rotation.Right or Rotation.Up) ? box.Height : box.Width;
-        double lh = (e.Rotation is Rotation.Right or Rotation.Up) ? box.Width : box.Height;
+        double lw = (e.Rotation is Rotation.R90 or Rotation.R270) ? box.Height : box.Width;
+        double lh = (e.Rotation is Rotation.R90 or Rotation.R270) ? box.Width : box.Height;
 
         // Origin to the box centre, rotate by the enum's degree value, then back by half the local
         // size, so each draw method paints into (0,0)-(lw,lh) as if unrotated; a 100×40 px box
@@ -202,8 +202,8 @@ public static class LabelRenderer
         if (plain.Length == 0) return;
 
         Brush fg = ColorUtil.Brush(fgColour);
-        bool wrap = t.Fit is TextFit.FitToBox or TextFit.Wrap;
-        bool shrink = t.Fit is TextFit.FitToBox or TextFit.ShrinkToFit;
+        bool wrap = t.Fit is TextFit.WrapAndShrink or TextFit.Wrap;
+        bool shrink = t.Fit is TextFit.WrapAndShrink or TextFit.ShrinkToFit;
         // Inset so text clears the badge's rounded corners, e.g. a 200×60 px box with a 1 mm
         // radius at 8 px/mm gives 2.4 + 2.4 = 4.8 px per side.
         double pad = hasBg ? Math.Min(lw, lh) * 0.04 + t.BackgroundRadiusMm * o.PxPerMm * 0.3 : 0;

@@ -294,7 +294,7 @@ public partial class DesignerView
         // Overwrites the existing record together with a 260-pixel-wide thumbnail. The document is
         // then marked clean and remembered as the label to reopen at the next start.
         AppServices.Db.SaveTemplate(_templateId, _doc,
-            Rasterizer.Thumbnail(_doc, width: 260));
+            Rasterizer.Thumbnail(_doc, maxPx: 260));
         _savedJson = _doc.ToJson();
         AppServices.Db.SetSetting("designer_last_template", _templateId.ToString()!);
         TitleChanged?.Invoke(this, EventArgs.Empty);
@@ -332,7 +332,7 @@ public partial class DesignerView
         // returned id becomes the open template, so Save As under a new name leaves the old record
         // as it was and continues on the copy.
         _templateId = AppServices.Db.SaveTemplate(existing, _doc,
-            Rasterizer.Thumbnail(_doc, width: 260));
+            Rasterizer.Thumbnail(_doc, maxPx: 260));
         _savedJson = _doc.ToJson();
         AppServices.Db.SetSetting("designer_last_template", _templateId.ToString()!);
         // Rebuilt so the Label setup tab shows the new name and category.
@@ -739,7 +739,7 @@ public partial class DesignerView
                 Symbology = Symbology.Code128, X = m, Y = my,
                 W = Math.Min(34, W - 2 * m), H = Math.Min(14, H - 2 * my), ModuleDots = 2 },
             "qr" => new BarcodeElement { Name = "QR code", Data = "https://shop.example",
-                Symbology = Symbology.QrCode, X = m, Y = my,
+                Symbology = Symbology.QRCode, X = m, Y = my,
                 W = Math.Min(16, Math.Min(W, H) - 4), H = Math.Min(16, Math.Min(W, H) - 4), ShowText = false },
             "plaindate" => new TextElement { Name = "Date", Text = "Date: {today|dd/MM/yyyy}",
                 X = m, Y = my, W = Math.Min(36, W - 2 * m), H = 5, FontSizePt = 9, Bold = true },
@@ -761,8 +761,8 @@ public partial class DesignerView
                 W = Math.Min(40, W - 2 * m), H = Math.Min(15, H - 2 * my), ModuleDots = 2 },
             "emark" => new TextElement { Name = "℮ mark", Text = "{estimark}", PrintIfField = "estimark",
                 FontFamily = "Segoe UI Symbol", X = m, Y = my, W = 5, H = Math.Min(6, H - 2 * my),
-                FontSizePt = 12, Fit = TextFit.Off, VAlign = VerticalAlign.Middle },
-            "rect" => new ShapeElement { Name = "Box", Shape = ShapeKind.Rect, X = m, Y = my,
+                FontSizePt = 12, Fit = TextFit.None, VAlign = VerticalAlign.Middle },
+            "rect" => new ShapeElement { Name = "Box", Shape = ShapeKind.Rectangle, X = m, Y = my,
                 W = Math.Min(20, W - 2 * m), H = Math.Min(10, H - 2 * my), StrokeMm = 0.3 },
             "ellipse" => new ShapeElement { Name = "Circle", Shape = ShapeKind.Ellipse, X = m, Y = my,
                 W = 10, H = 10, StrokeMm = 0.3 },
@@ -1621,16 +1621,16 @@ public partial class DesignerView
                 HorizontalPitchMm = s.HorizontalPitchMm, VerticalPitchMm = s.VerticalPitchMm
             };
             _doc.Dpi = 300;
-            _doc.Target = PrintTarget.A4;
+            _doc.Target = PrintTarget.A4Sheet;
             // The page size comes with the sheet (A4 or US Letter).
             _doc.Sheet.PageWidthMm = s.PageWidthMm;
             _doc.Sheet.PageHeightMm = s.PageHeightMm;
         }
-        else if (_doc.Target == PrintTarget.A4)
+        else if (_doc.Target == PrintTarget.A4Sheet)
         {
             // A roll preset picked while the design targets sheets switches it back to thermal at
             // 203 dpi.
-            _doc.Target = PrintTarget.Thermal;
+            _doc.Target = PrintTarget.ThermalRoll;
             _doc.Dpi = 203;
         }
         SizePresets.SelectedIndex = -1;
@@ -1741,7 +1741,7 @@ public partial class DesignerView
         // page.
         SizeText.Text = Units.Size(st.WidthMm, st.HeightMm) +
             (st.Columns > 1 ? $" · {st.Columns} across" : "") +
-            (_doc.Target == PrintTarget.A4 ? $" · A4: {(_doc.Sheet.Fits(st) ? _doc.Sheet : SheetLayout.AutoFit(st, 210, 297, 8, 3)).PerPage} per sheet" : " · thermal roll") +
+            (_doc.Target == PrintTarget.A4Sheet ? $" · A4: {(_doc.Sheet.Fits(st) ? _doc.Sheet : SheetLayout.AutoFit(st, 210, 297, 8, 3)).PerPage} per sheet" : " · thermal roll") +
             $" · {_doc.Dpi} dpi · {_doc.Elements.Count} elements";
 
         var warnings = new List<string>();

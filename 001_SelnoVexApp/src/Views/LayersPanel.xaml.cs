@@ -15,7 +15,7 @@ public sealed class LayerItem
     /// Two-dimensional symbologies share one glyph and other barcodes another; unmatched element
     /// kinds reuse the generic shape glyph.
     /// </summary>
-    public string Icon => Element switch { TextElement => "\xE8D2", BarcodeElement b => b.Symbology is Symbology.QrCode or Symbology.DataMatrix or Symbology.Pdf417 ? "\xED14" : "\xEC5F", ImageElement => "\xEB9F", ShapeElement s => s.Shape == ShapeKind.Line ? "\xEA3A" : s.Shape == ShapeKind.Ellipse ? "\xE738" : "\xE739", _ => "\xE739" };
+    public string Icon => Element switch { TextElement => "\xE8D2", BarcodeElement b => b.Symbology is Symbology.QRCode or Symbology.DataMatrix or Symbology.PDF417 ? "\xED14" : "\xEC5F", ImageElement => "\xEB9F", ShapeElement s => s.Shape == ShapeKind.Line ? "\xEA3A" : s.Shape == ShapeKind.Ellipse ? "\xE738" : "\xE739", _ => "\xE739" };
     /// <summary>
     /// A blank name falls back to content, with newlines flattened so multi-line text stays one
     /// row.

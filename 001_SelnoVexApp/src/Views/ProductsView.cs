@@ -178,9 +178,9 @@ public partial class ProductsView : UserControl
         var type = TypeFilter.SelectedIndex switch
         {
             1 => !simple && wp.SaleType != SaleType.Each,
-            2 => !simple && wp.SaleType == SaleType.ByWeight,
+            2 => !simple && wp.SaleType == SaleType.Weighed,
             3 => wp.SaleType == SaleType.FixedWeight,
-            4 => wp.SaleType == SaleType.Counted,
+            4 => wp.SaleType == SaleType.Count,
             5 => !simple && wp.SaleType == SaleType.Each,
             6 => simple,
             _ => true,
@@ -193,7 +193,7 @@ public partial class ProductsView : UserControl
         // a non-blank trace_id or traceability.
         var show = ShowFilter.SelectedIndex switch
         {
-            1 => wp.SaleType == SaleType.ByWeight && !simple
+            1 => wp.SaleType == SaleType.Weighed && !simple
                  ? wp.PricePerKg is null : WeighProduct.FieldNumber(p.Price) is null,
             2 => string.IsNullOrWhiteSpace(p.Barcode) && string.IsNullOrWhiteSpace(wp.Plu),
             3 => p.PriceChanged is { } pc && pc >= DateTime.Now.AddDays(-7),

@@ -1110,7 +1110,7 @@ public sealed class SettingsView : UserControl
         decimal D(TextBox t, decimal d) => decimal.TryParse(t.Text, System.Globalization.NumberStyles.Number, Inv, out var v) ? v : d;
         return new SelnoVex.Core.Weighing.ScaleSettings
         {
-            Brand = _brand.SelectedItem as ComboBoxItem is { Tag: SelnoVex.Core.Weighing.ScaleBrand b } ? b : SelnoVex.Core.Weighing.ScaleBrand.LongflySerial,
+            Brand = _brand.SelectedItem as ComboBoxItem is { Tag: SelnoVex.Core.Weighing.ScaleBrand b } ? b : SelnoVex.Core.Weighing.ScaleBrand.Other,
             Protocol = _protocol.SelectedItem as ComboBoxItem is { Tag: SelnoVex.Core.Weighing.ScaleProtocol p } ? p : SelnoVex.Core.Weighing.ScaleProtocol.Simulator,
             Port = (_port.Text ?? "COM3").Trim().ToUpperInvariant(),
             Baud = int.TryParse(_baud.Text, out var baud) ? baud : 9600,
@@ -1143,16 +1143,16 @@ public sealed class SettingsView : UserControl
         // show only for their own protocol, and the simulator's weight buttons only for the
         // simulator.
         _serialBox.Visibility = p == SelnoVex.Core.Weighing.ScaleProtocol.Simulator ? Visibility.Collapsed : Visibility.Visible;
-        _longflyBox.Visibility = p == SelnoVex.Core.Weighing.ScaleProtocol.LongflyVendor ? Visibility.Visible : Visibility.Collapsed;
+        _longflyBox.Visibility = p == SelnoVex.Core.Weighing.ScaleProtocol.LongflyDll ? Visibility.Visible : Visibility.Collapsed;
         _customBox.Visibility = p == SelnoVex.Core.Weighing.ScaleProtocol.Custom ? Visibility.Visible : Visibility.Collapsed;
         _simBox.Visibility = p == SelnoVex.Core.Weighing.ScaleProtocol.Simulator ? Visibility.Visible : Visibility.Collapsed;
         // The 7-bit option is hidden for the two protocols named here and shown for all others.
-        _mask7.Visibility = p is SelnoVex.Core.Weighing.ScaleProtocol.LongflySerial or SelnoVex.Core.Weighing.ScaleProtocol.LongflyVendor ? Visibility.Collapsed : Visibility.Visible;
+        _mask7.Visibility = p is SelnoVex.Core.Weighing.ScaleProtocol.LongflySerial or SelnoVex.Core.Weighing.ScaleProtocol.LongflyDll ? Visibility.Collapsed : Visibility.Visible;
         // The trade note explains where the label price comes from for the chosen protocol.
         _tradeNote.Text = p switch
         {
             SelnoVex.Core.Weighing.ScaleProtocol.Simulator => "The pretend scale is for training and testing only — never label goods for sale with it.",
-            SelnoVex.Core.Weighing.ScaleProtocol.PriceComputing => "Price-computing scale: the scale is sent the price per kg and works out the total itself, so the price on the label comes from the approved scale.",
+            SelnoVex.Core.Weighing.ScaleProtocol.Dialog06 => "Price-computing scale: the scale is sent the price per kg and works out the total itself, so the price on the label comes from the approved scale.",
             _ => "This scale sends weight only. With the price switched on, this PC works out the price: for trade use the scale and PC together need approval (or use a price-computing scale with Dialog 06, or weight-only labels with the price worked out at the till from the barcode)."
         };
     }
@@ -1191,13 +1191,13 @@ public sealed class SettingsView : UserControl
         // bits, odd parity; two ports give 24 attempts.
         foreach (var p in foundPorts)
         {
-            tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.LongflyVendor, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.LongflySerial, Port = p, Baud = 115200, Mask7Bit = false, PollMs = 300 });
+            tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.Longfly, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.LongflySerial, Port = p, Baud = 115200, Mask7Bit = false, PollMs = 300 });
             foreach (var (baud, bits, parity) in new[] { (9600, 8, SelnoVex.Core.Weighing.SerialParity.None), (9600, 7, SelnoVex.Core.Weighing.SerialParity.Even), (9600, 7, SelnoVex.Core.Weighing.SerialParity.Odd), (2400, 8, SelnoVex.Core.Weighing.SerialParity.None), (4800, 7, SelnoVex.Core.Weighing.SerialParity.Even) })
             {
-                tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.LongflySerial, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.A12, Port = p, Baud = baud, DataBits = bits, Parity = parity, PollMs = 500 });
-                tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.MettlerToledo, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.MettlerContinuous, Port = p, Baud = baud, DataBits = bits, Parity = parity, PollMs = 300 });
+                tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.CasPdn, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.EcrWeightRequest, Port = p, Baud = baud, DataBits = bits, Parity = parity, PollMs = 500 });
+                tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.Other, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.ContinuousText, Port = p, Baud = baud, DataBits = bits, Parity = parity, PollMs = 300 });
             }
-            tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.A12, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.PriceComputing, Port = p, Baud = 9600, DataBits = 7, Parity = SelnoVex.Core.Weighing.SerialParity.Odd, PollMs = 300 });
+            tries.Add(new SelnoVex.Core.Weighing.ScaleSettings { Brand = SelnoVex.Core.Weighing.ScaleBrand.Dibal, Protocol = SelnoVex.Core.Weighing.ScaleProtocol.Dialog06, Port = p, Baud = 9600, DataBits = 7, Parity = SelnoVex.Core.Weighing.SerialParity.Odd, PollMs = 300 });
         }
         _rawLines.Clear();
         SelnoVex.Core.Weighing.ScaleSettings? found = null;
@@ -1239,7 +1239,7 @@ public sealed class SettingsView : UserControl
         var current = ReadScale();
         // The user's brand is kept unless it is one of the two brand values checked here, in which
         // case the detected brand is used.
-        found.Brand = current.Brand == SelnoVex.Core.Weighing.ScaleBrand.LongflySerial || current.Brand == SelnoVex.Core.Weighing.ScaleBrand.NciSr111 ? found.Brand : current.Brand;
+        found.Brand = current.Brand == SelnoVex.Core.Weighing.ScaleBrand.Simulator || current.Brand == SelnoVex.Core.Weighing.ScaleBrand.Other ? found.Brand : current.Brand;
         // Division, minimum, capacity and stable time come from the form, as the probe settings do
         // not know them.
         found.DivisionG = current.DivisionG;

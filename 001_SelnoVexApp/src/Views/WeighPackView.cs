@@ -704,8 +704,8 @@ public sealed class WeighPackView : UserControl
     /// </summary>
     static string ModeText(WeighProduct w) => w.SaleType switch
     {
-        SaleType.Catch => "Random weight",
-        SaleType.Fixed => w.TargetG is decimal g ? $"Fixed {PackCalculator.FormatWeight(g)} ℮" : "Fixed weight",
+        SaleType.Weighed => "Random weight",
+        SaleType.FixedWeight => w.TargetG is decimal g ? $"Fixed {PackCalculator.FormatWeight(g)} ℮" : "Fixed weight",
         SaleType.Count => "Count by weight",
         _ => "Each (not weighed)",
     };
@@ -800,7 +800,7 @@ public sealed class WeighPackView : UserControl
         // Runs only for random-weight products on a scale that computes the price itself. The
         // one-pack override is preferred over the product's own price per kg.
         if (_product == null || !ProServices.Scale.Settings.ScaleComputesPrice
-            || _product.SaleType != SaleType.Catch) return;
+            || _product.SaleType != SaleType.Weighed) return;
         var ppk = _overridePpk ?? _product.PricePerKg;
         if (ppk == null) return;
         var (ok, why) = await ProServices.Scale.SetUnitPriceAsync(ppk.Value);
@@ -993,9 +993,9 @@ public sealed class WeighPackView : UserControl
         // nominal against the net weight. Other types leave the line empty.
         _ppk.Text = w.SaleType switch
         {
-            SaleType.Catch => (r.PricePerKg is decimal k ? cur + k.ToString("0.00", Uk) + " per kg" + (_overridePpk != null ? "  (changed for this pack)" : "") : "No price per kg"),
+            SaleType.Weighed => (r.PricePerKg is decimal k ? cur + k.ToString("0.00", Uk) + " per kg" + (_overridePpk != null ? "  (changed for this pack)" : "") : "No price per kg"),
             SaleType.Count => r.Pieces is int pc ? $"{pc} pieces × {cur}{WeighProduct.FieldNumber(p.Price)?.ToString("0.00", Uk)}" : "",
-            SaleType.Fixed => r.NominalG is decimal ng ? "Pack " + PackCalculator.FormatWeight(ng) + " · net " + PackCalculator.FormatWeight(weightForPack) : "",
+            SaleType.FixedWeight => r.NominalG is decimal ng ? "Pack " + PackCalculator.FormatWeight(ng) + " · net " + PackCalculator.FormatWeight(weightForPack) : "",
             _ => "",
         };
         _total.Text = r.Total == null ? "" : cur + r.Total.Value.ToString("0.00", Uk);
@@ -1009,7 +1009,7 @@ public sealed class WeighPackView : UserControl
             : "";
 
         // a fixed-weight pack is checked against its nominal weight
-        if (w.SaleType == SaleType.Fixed && r.NominalG is decimal nominal && weightForPack > 0)
+        if (w.SaleType == SaleType.FixedWeight && r.NominalG is decimal nominal && weightForPack > 0)
         {
             _checkBox.Visibility = Visibility.Visible;
             _checkBox.Background = new SolidColorBrush(
@@ -1051,7 +1051,7 @@ public sealed class WeighPackView : UserControl
         else _checkBox.Visibility = Visibility.Collapsed;
         // The not-allowed branch collapses the bar, so it is shown again here whenever the box is
         // visible for a fixed-weight pack.
-        if (_checkBox.Visibility == Visibility.Visible && w.SaleType == SaleType.Fixed) _checkBar.Visibility = Visibility.Visible;
+        if (_checkBox.Visibility == Visibility.Visible && w.SaleType == SaleType.FixedWeight) _checkBar.Visibility = Visibility.Visible;
 
         // A weighed pack needs a usable reading above zero or a manual weight. A not-weighed
         // product can always print.
@@ -1080,7 +1080,7 @@ public sealed class WeighPackView : UserControl
         // The scale's own unit and total prices are used only for random-weight packs on a scale
         // that prices them, and never with a manual weight.
         var useScaleFigures = ProServices.Scale.Settings.ScaleComputesPrice && _manualG == null
-            && w.SaleType == SaleType.Catch;
+            && w.SaleType == SaleType.Weighed;
         return PackCalculator.Calculate(
             w, weightForPack, s.TareG, _station, DateTime.Now,
             string.IsNullOrWhiteSpace(_batch.Text) ? null : _batch.Text.Trim(),
@@ -1121,7 +1121,7 @@ public sealed class WeighPackView : UserControl
             var b = new Button { Content = $"{pc:0.#}% off", Margin = new Thickness(0, 0, 6, 6), MinWidth = 70 };
             // Each preset creates a percentage reduction flagged as manual, which Recalc's badge
             // shows as REDUCED.
-            b.Click += (_, _) => SetReduction(new Reduction(ReductionKind.Percent, pc, "Reduced to clear", true));
+            b.Click += (_, _) => SetReduction(new Reduction(ReductionKind.PercentOff, pc, "Reduced to clear", true));
             _reduceRow.Children.Add(b);
         }
         var customPct = new Button { Content = "New price…", Margin = new Thickness(0, 0, 6, 6) };
@@ -1130,7 +1130,7 @@ public sealed class WeighPackView : UserControl
             if (_product == null) { MainWindow.Toast("Choose a product first"); return; }
             // Random-weight products get a new price per kg; every other sale type gets a new
             // price for the whole pack.
-            var kind = _product.SaleType == SaleType.Catch ? ReductionKind.NewPricePerKg : ReductionKind.NewPackPrice;
+            var kind = _product.SaleType == SaleType.Weighed ? ReductionKind.NewPricePerKg : ReductionKind.NewPrice;
             var unit = kind == ReductionKind.NewPricePerKg ? "per kg" : "for the pack";
             var text = InputDialog.Ask(Window.GetWindow(this), "Reduced price", $"New price {unit} (e.g. {(kind == ReductionKind.NewPricePerKg ? "7.50" : "1.99")})", "");
             if (text == null) return;
@@ -1486,7 +1486,7 @@ public sealed class WeighPackView : UserControl
                 PriceShown = r.ShowPrice,
                 PriceSource = r.PriceSource == PriceSource.Scale ? "scale" : r.PriceSource == PriceSource.Computer ? "computer" : "",
                 NominalG = r.NominalG,
-                Check = r.SaleType == SaleType.Fixed ? r.Check.ToString() : "",
+                Check = r.SaleType == SaleType.FixedWeight ? r.Check.ToString() : "",
                 Pieces = r.Pieces,
                 Batch = r.Batch,
                 DateMark = r.DateMark?.ToString("yyyy-MM-dd") ?? "",
@@ -1679,7 +1679,7 @@ public sealed class WeighPackView : UserControl
     void OverridePrice()
     {
         // Only random-weight products can have their price per kg changed.
-        if (_product == null || _product.SaleType != SaleType.Catch) { MainWindow.Toast("Choose a weighed product first"); return; }
+        if (_product == null || _product.SaleType != SaleType.Weighed) { MainWindow.Toast("Choose a weighed product first"); return; }
         var by = ProServices.ConfirmAdmin(Window.GetWindow(this), "Changing the price needs a manager's PIN. It is recorded in the audit.");
         if (by is null) return;
         // The box is prefilled with the product's current price per kg when it has one.

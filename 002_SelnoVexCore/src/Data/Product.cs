@@ -2,12 +2,27 @@
  * One product of the catalogue: the standard columns as properties and every other field in
  * Extra. SetField and ToRow move a product to and from a field row keyed by field name.
  */
+using System.ComponentModel;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace SelnoVex.Core.Data;
 
-public class Product
+public class Product : INotifyPropertyChanged
 {
+    private bool _selected;
+    private int _printQty = 1;
+
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    /// <summary>Ticked for printing on the print station; not stored.</summary>
+    [JsonIgnore]
+    public bool Selected { get => _selected; set { _selected = value; PropertyChanged?.Invoke(this, new(nameof(Selected))); } }
+
+    /// <summary>How many labels the print station prints of it; not stored.</summary>
+    [JsonIgnore]
+    public int PrintQty { get => _printQty; set { _printQty = value; PropertyChanged?.Invoke(this, new(nameof(PrintQty))); } }
+
     public long Id { get; set; }
     public string Sku { get; set; } = "";
     public string Barcode { get; set; } = "";

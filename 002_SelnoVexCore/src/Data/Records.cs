@@ -22,6 +22,7 @@ public sealed class AppUser
     public UserRole Role { get; set; } = UserRole.Staff;
     public string PinHash { get; set; } = "";
     public bool Active { get; set; } = true;
+    public bool IsAdmin => Role == UserRole.Admin;
 }
 
 public sealed class PrintHistoryEntry

@@ -13,6 +13,11 @@ public class TextElement : LabelElement
     public bool Bold { get; set; }
     public bool Italic { get; set; }
     public bool Strikethrough { get; set; }
+    public bool Underline { get; set; }
+    /// <summary>Characters stacked one under another.</summary>
+    public bool Vertical { get; set; }
+    /// <summary>Line height as a multiple of the normal one.</summary>
+    public double LineSpacing { get; set; } = 1.0;
     /// <summary>White text on a black box.</summary>
     public bool Inverse { get; set; }
     public TextAlign Align { get; set; }

@@ -30,3 +30,6 @@ public enum ScaleProtocol
 }
 
 public enum TraceSiteKind { Establishment = 0, Slaughterhouse = 1, CuttingPlant = 2 }
+
+/// <summary>A COM port's parity, as the settings store it; the values match the serial port's own.</summary>
+public enum SerialParity { None = 0, Odd = 1, Even = 2, Mark = 3, Space = 4 }

@@ -41,7 +41,7 @@ public sealed class SerialScale : IScaleDriver, IDisposable
     {
         // DTR and RTS are raised because handshaking is off. A stop-bits setting of anything but 2
         // means one stop bit.
-        _port = new SerialPort(_s.Port, _s.Baud, _s.Parity, _s.DataBits,
+        _port = new SerialPort(_s.Port, _s.Baud, (Parity)_s.Parity, _s.DataBits,
                                _s.StopBits == 2 ? StopBits.Two : StopBits.One)
         {
             ReadTimeout = 50, WriteTimeout = 500,

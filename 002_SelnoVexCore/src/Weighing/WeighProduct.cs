@@ -184,7 +184,7 @@ namespace SelnoVex.Core.Weighing
             is "1" or "y" or "yes" or "true" or "✓";
 
         /// <summary>A field's value, or the fallback when the field is empty.</summary>
-        public string Get(string key, string fallback)
+        public string Get(string key, string fallback = "")
         {
             // Whitespace-only text counts as empty here, so "  " returns the fallback.
             var v = Get(key);
