@@ -24,7 +24,7 @@ namespace SelnoVex.App;
 public static class BuyPro
 {
     public const string ShopUrl = "https://labelshop.example/?buy-pro=1&pc=";
-    public const string KeyUrl  = "https://labelshop.example/wp-json/selnovex/v1/pro-key?pc=";
+    public static readonly string KeyUrl = ServiceSettings.At("https://labelshop.example/wp-json/selnovex/v1/pro-key?pc=");
     const string PendingSetting = "buy_pro_started";
     static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(15) };
     static System.Threading.CancellationTokenSource? _watch;

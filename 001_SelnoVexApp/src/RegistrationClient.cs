@@ -18,7 +18,7 @@ namespace SelnoVex.App;
 /// </summary>
 public static class RegistrationClient
 {
-    public const string ServiceUrl = "https://www.labelshop.example/label-registration/api.php";
+    public static readonly string ServiceUrl = ServiceSettings.At("https://www.labelshop.example/label-registration/api.php");
     public const string WebPage    = "https://www.labelshop.example/label-registration/register.php";
     public const string SalesEmail = "support@labelshop.example";
 

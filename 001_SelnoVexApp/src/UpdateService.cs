@@ -15,7 +15,8 @@ namespace SelnoVex.App;
 // versions, downloads them and applies them on restart.
 public static class UpdateService
 {
-    public const string FeedUrl = "https://garsavik.co.uk/downloads/selnovex-designer/";
+    public static readonly string FeedUrl = Environment.GetEnvironmentVariable("SELNOVEX_UPDATE_FEED") is { Length: > 0 } feed
+        ? feed : "https://garsavik.co.uk/downloads/selnovex-designer/";
     /// <summary>
     /// Set for the whole check and cleared in finally, including when the check throws.
     /// </summary>
