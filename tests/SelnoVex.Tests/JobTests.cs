@@ -32,6 +32,13 @@ public class JobTests
     }
 
     [Fact]
+    public void Every_icon_is_found_by_its_own_key()
+    {
+        Assert.True(IconLibrary.All.Count > 50);
+        Assert.All(IconLibrary.All, i => Assert.Same(i, IconLibrary.Find(i.Key.ToUpperInvariant())));
+    }
+
+    [Fact]
     public void Products_and_printers_are_stored_and_read_back()
     {
         var db = new Database(TempFile(".db"));
