@@ -24,20 +24,29 @@ public abstract class LabelElement
     [JsonIgnore]
     public abstract string Kind { get; }
 
+    [Prop("Behaviour", "Name", Order = 90)]
     public string Name { get; set; } = "";
 
+    [Prop("Position", "Left (mm)", Order = 50, Step = 0.5, Half = true)]
     public double X { get; set; }
+    [Prop("Position", "Top (mm)", Order = 51, Step = 0.5, Half = true)]
     public double Y { get; set; }
+    [Prop("Position", "Width (mm)", Order = 52, Min = 0.5, Step = 0.5, Half = true)]
     public double W { get; set; } = 30;
+    [Prop("Position", "Height (mm)", Order = 53, Min = 0.5, Step = 0.5, Half = true)]
     public double H { get; set; } = 10;
 
     /// <summary>When set, the element prints only if this field has a value.</summary>
+    [Prop("Behaviour", "Print only when this field has a value", Order = 91, FieldPicker = true)]
     public string PrintIfField { get; set; } = "";
 
+    [Prop("Position", "Rotation", Order = 54)]
     public Rotation Rotation { get; set; }
     /// <summary>Elements sharing a group id move and select together.</summary>
     public string? GroupId { get; set; }
+    [Prop("Behaviour", "Locked", Order = 92)]
     public bool Locked { get; set; }
+    [Prop("Behaviour", "Visible", Order = 93)]
     public bool Visible { get; set; } = true;
 }
 
