@@ -260,7 +260,7 @@ public static class RegisterWindow
             // The steps show the same machine code that SaveKey passes to the key check.
             var steps = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 0) };
             steps.Inlines.Add(new Run("1. Open  "));
-            steps.Inlines.Add(new Run("https://www.labelregistration.example/label-registration/register.php") { FontWeight = FontWeights.SemiBold });
+            steps.Inlines.Add(new Run(RegistrationClient.WebPage) { FontWeight = FontWeights.SemiBold });
             steps.Inlines.Add(new Run("\n2. Enter this PC's code:  "));
             steps.Inlines.Add(new Run(AppServices.MachineCode) { FontWeight = FontWeights.Bold, FontFamily = new System.Windows.Media.FontFamily("Consolas"), FontSize = 16 });
             steps.Inlines.Add(new Run("\n3. Paste the key below, or open the key file from a USB stick."));

@@ -294,7 +294,7 @@ namespace SelnoVex.App.Designer
             return v switch
             {
                 Rotation r => $"{(int)r}°",
-                SelnoVex.Core.Model.TextFit.Wrap => "Shrink",
+                SelnoVex.Core.Model.TextFit.Wrap => "Wrap",
                 SelnoVex.Core.Model.TextFit.WrapAndShrink => "Wrap + shrink",
                 PrintTarget.ThermalRoll => "Thermal roll",
                 PrintTarget.A4Sheet => "A4 sheets",

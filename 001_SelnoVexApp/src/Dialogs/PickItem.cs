@@ -40,6 +40,8 @@ public sealed class PickItem : INotifyPropertyChanged
     
     // Visibility of the favourite star on the card.
     public Visibility FavVisibility { get; init; } = Visibility.Visible;
+    // Visibility of the "Update" badge: shown only where a newer downloaded version is set.
+    public Visibility UpdateVisibility { get; init; } = Visibility.Collapsed;
     
     public bool Locked { get; init; } // Whether the item is locked (shows the Pro badge)
     /// <summary>

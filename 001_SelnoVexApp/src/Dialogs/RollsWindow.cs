@@ -52,13 +52,12 @@ public static class FieldPickerWindow
 {
     public static string? Choose(Window? owner, IEnumerable<string> dataColumns)
     {
-        var all = FieldCatalog.With(dataColumns).SelectMany(g => g.Fields).ToList();
+        var all = FieldCatalog.With(dataColumns);
         var w = DialogBase.Make(owner, "Find a field", 460);
         var panel = new StackPanel { Margin = new Thickness(20) };
         var search = new TextBox { FontSize = 14 };
         var list = new ListBox { Height = 300, Margin = new Thickness(0, 8, 0, 0), DisplayMemberPath = nameof(FieldInfo.Name) };
-        void Fill() => list.ItemsSource = all.Where(f => f.Name.Contains(search.Text, StringComparison.OrdinalIgnoreCase)
-                                                      || f.Key.Contains(search.Text, StringComparison.OrdinalIgnoreCase)).ToList();
+        void Fill() => list.ItemsSource = FieldCatalog.Search(all, search.Text).Select(x => x.Field).ToList();
         search.TextChanged += (_, _) => Fill();
         Fill();
         panel.Children.Add(search);

@@ -724,6 +724,20 @@ public partial class DesignerView
         // a 15 mm wide label gets 1.5 mm, and a 50 mm label gets 2 mm.
         double m = Math.Round(Math.Min(2, W / 10), 1);
         double my = Math.Round(Math.Min(2, H / 10), 1);
+        // A table asks its rows and columns, then fills the label inside the margins.
+        if (kind == "table")
+        {
+            int rows = 3, cols = 2;
+            if (!FormWindow.Show(Window.GetWindow(this), "Add table",
+                    [pi("rows", "Table", "Rows", () => rows, v => rows = v, 1, 30),
+                     pi("cols", "Table", "Columns", () => cols, v => cols = v, 1, 12)])) return;
+            var cells = TableBuilder.Build(m, my, W - 2 * m, H - 2 * my, new TableBuilder.Options(rows, cols));
+            _doc.Elements.AddRange(cells);
+            Canvas.SelectOnly(cells);
+            AfterStructureChange("add");
+            RightTabs.SelectedIndex = 0;
+            return;
+        }
 
         // Default sizes are capped so each element fits inside the margins. For example, on a 50 ×
         // 30 mm label, text is min(30, 50 − 4) = 30 mm wide. The icon and image kinds open pickers

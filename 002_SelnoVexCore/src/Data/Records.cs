@@ -23,6 +23,7 @@ public sealed class AppUser
     public string PinHash { get; set; } = "";
     public bool Active { get; set; } = true;
     public bool IsAdmin => Role == UserRole.Admin;
+    public override string ToString() => Name;
 }
 
 public sealed class PrintHistoryEntry
