@@ -145,6 +145,16 @@ public partial class MainWindow : Window
     }
     private readonly System.Windows.Threading.DispatcherTimer _toastTimer = new() { Interval = TimeSpan.FromSeconds(2.6) };
 
+    /// <summary>Reloads Weigh &amp; Pack, the print station or the products page when it is the one
+    /// showing, so an automatic EPOS import's prices are used at once.</summary>
+    public static void RefreshProductPages()
+    {
+        if (Application.Current?.MainWindow is not MainWindow m) return;
+        if (m.Host.Content is WeighPackView w) w.Refresh();
+        else if (m.Host.Content is PrintStationView s) s.Refresh();
+        else if (m.Host.Content is ProductsView p) p.Refresh();
+    }
+
     public void ApplyUser()
     {
         bool admin = AppServices.IsAdmin;

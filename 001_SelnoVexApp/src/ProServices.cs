@@ -67,6 +67,8 @@ public static class ProServices
         if (!s.EposWatch || string.IsNullOrWhiteSpace(s.EposFolder)) return;
         Epos = new EposWatcher(AppServices.Db);
         Epos.Log += log;
+        // New prices reach the page that is open now; the others reload when they are next shown.
+        Epos.Imported += _ => Application.Current?.Dispatcher.BeginInvoke(MainWindow.RefreshProductPages);
         Epos.Start(s.EposFolder);
     }
 

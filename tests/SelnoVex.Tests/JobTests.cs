@@ -39,6 +39,30 @@ public class JobTests
     }
 
     [Fact]
+    public void Shared_folder_sync_settles_and_keeps_an_edit_from_either_side()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        Database a = new(TempFile(".db")), b = new(TempFile(".db"));
+        var doc = BuiltInTemplates.All[1].Create();
+        var id = a.SaveTemplate(null, doc, null, DateTime.Now.AddMinutes(-10));
+        (int, int) Sync(Database db) { var r = TemplateSync.Sync(db, folder, null); Assert.Empty(r.Errors); return (r.Sent, r.Received); }
+
+        Assert.Equal((1, 0), Sync(a));
+        Assert.Equal((0, 1), Sync(b));
+        Assert.Equal((0, 0), Sync(a));
+        Assert.Equal((0, 0), Sync(b));
+
+        doc.Category = "Edited in shop A";
+        a.SaveTemplate(id, doc);
+        Assert.Equal((0, 0), Sync(b));
+        Assert.Equal((1, 0), Sync(a));
+        Assert.Equal((0, 1), Sync(b));
+        Assert.Equal("Edited in shop A", b.LoadTemplate(b.FindTemplateByName(doc.Name)!.Value)!.Category);
+        Assert.Equal((0, 0), Sync(a));
+        Assert.Equal((0, 0), Sync(b));
+    }
+
+    [Fact]
     public void Products_and_printers_are_stored_and_read_back()
     {
         var db = new Database(TempFile(".db"));

@@ -1228,10 +1228,11 @@ public sealed class WeighPackView : UserControl
         try
         {
             var packNo = AppServices.Db.NextPackNo();  // the lot's own reference for its traceability
-            // The barcode comes out through the out parameter and is shown so staff can check it
-            // against the label.
-            var row = _addUp.LabelRow(_station, FieldContext.DefaultCurrency, AppServices.UserName, packNo, DateTime.Now, out var barcode);
-            if (barcode != null) MainWindow.Toast("Total barcode: " + barcode);
+            // The barcode is shown from the row so staff can check it against the label; when it
+            // could not be made, the out parameter's error is shown instead.
+            var row = _addUp.LabelRow(_station, FieldContext.DefaultCurrency, AppServices.UserName, packNo, DateTime.Now, out var barcodeError);
+            if (barcodeError == null) MainWindow.Toast("Total barcode: " + row["scale_barcode"]);
+            else MessageBox.Show(Window.GetWindow(this), "The total barcode could not be made: " + barcodeError, "Add up", MessageBoxButton.OK, MessageBoxImage.Warning);
             await PrintService.PrintAsync(new PrintJob
             {
                 Design = AppServices.Db.LoadTemplate(tid.Value),

@@ -338,10 +338,11 @@ CREATE TABLE IF NOT EXISTS print_history(id INTEGER PRIMARY KEY AUTOINCREMENT, t
     /// A null or non-positive id, or an id with no matching row, inserts a new template and returns
     /// the new id. An update keeps the created time and refreshes only updated.
     /// </summary>
-    public long SaveTemplate(long? id, LabelDocument doc, byte[]? thumbnail = null)
+    public long SaveTemplate(long? id, LabelDocument doc, byte[]? thumbnail = null, DateTime? updated = null)
     {
-        // Local time; on insert the same value fills both created and updated.
-        var now = Iso(DateTime.Now);
+        // Local time, or the given time (a synced file's write time); on insert the same value
+        // fills both created and updated.
+        var now = Iso(updated ?? DateTime.Now);
         if (id is > 0)
         {
             // Checks that the row exists first, so a stale id adds a new template instead of

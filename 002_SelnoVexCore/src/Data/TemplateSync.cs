@@ -64,8 +64,9 @@ public static class TemplateSync
                     continue;
                 // theirs is null when no template has this name, so a null Id is passed; the
                 // thumbnail callback runs only for files that are actually imported, and a null
-                // callback gives a null thumbnail.
-                db.SaveTemplate(theirs?.Id, doc, thumbnail?.Invoke(doc));
+                // callback gives a null thumbnail. The template keeps the file's time, so the
+                // export pass below does not send it back.
+                db.SaveTemplate(theirs?.Id, doc, thumbnail?.Invoke(doc), modified);
                 received++;
             }
             catch (Exception ex) { errors.Add(Path.GetFileName(file) + ": " + ex.Message); }
