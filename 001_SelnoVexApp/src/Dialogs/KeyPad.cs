@@ -16,7 +16,7 @@ internal static class KeyPad
     [
         "1234567890".ToCharArray(),
         "QWERTYUIOP".ToCharArray(),
-        [],
+        "ASDFGHJKL".ToCharArray(),
     ];
 
     public static FrameworkElement For(TextBox target)

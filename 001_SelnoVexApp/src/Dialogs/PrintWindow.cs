@@ -2,7 +2,8 @@
  * The print dialogs. PrintWindow prints a whole job: each data row with its own tick and quantity,
  * on a label printer, a Windows driver printer, A4 sheets or a printer file. QuickPrintWindow
  * prints copies of the label on screen and can hand over to the batch window. Both build the
- * printer list the same way, run the job through PrintService and move the counter on after it.
+ * printer list the same way, run the job through PrintService and move the counter on after it,
+ * except for an exact reprint from history, which prints the same numbers again.
  */
 using Microsoft.Win32;
 using SelnoVex.App.Printing;
@@ -16,7 +17,12 @@ public sealed class PrintWindow : Window
     private readonly List<PrintRowItem> _rows;
     private readonly ComboBox _printer = PrinterList();
     private readonly TextBox _copies = new() { Text = "1", Width = 80, HorizontalAlignment = HorizontalAlignment.Left };
+    private readonly TextBox _skip = new() { Text = "0", Width = 80, HorizontalAlignment = HorizontalAlignment.Left };
     private readonly TextBlock _status = new() { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 0) };
+
+    /// <summary>Set by history's "Reprint exactly": the same numbers print again, so the stored
+    /// counter is left as it is.</summary>
+    public bool ExactReprint { get; init; }
 
     public PrintWindow(PrintJob job)
     {
@@ -49,6 +55,12 @@ public sealed class PrintWindow : Window
             _copies.Text = Math.Max(1, job.Quantities.FirstOrDefault()).ToString();
             panel.Children.Add(_copies);
         }
+        if (job.Design.Target == PrintTarget.A4Sheet)
+        {
+            panel.Children.Add(new TextBlock { Text = "Labels already used on the first sheet", Margin = new Thickness(0, 12, 0, 4) });
+            _skip.Text = job.SkipPositions.ToString();
+            panel.Children.Add(_skip);
+        }
         panel.Children.Add(_status);
         var print = new Button { Content = "Print", IsDefault = true, Style = (Style)Application.Current.FindResource("Primary") };
         print.Click += async (_, _) =>
@@ -57,14 +69,15 @@ public sealed class PrintWindow : Window
             var run = new PrintJob
             {
                 Design = _job.Design, TemplateId = _job.TemplateId, CounterStart = _job.CounterStart,
-                Counter = _job.Counter, SkipPositions = _job.SkipPositions,
+                Counter = _job.Counter,
+                SkipPositions = _job.Design.Target == PrintTarget.A4Sheet && int.TryParse(_skip.Text, out var used) ? Math.Max(0, used) : _job.SkipPositions,
                 Rows = rows.Select(r => r.Row).ToList(),
                 Quantities = _rows.Count > 0 ? rows.Select(r => r.Qty).ToList() : [int.TryParse(_copies.Text, out var n) ? n : 1],
             };
             print.IsEnabled = false;
             try
             {
-                if (await Send(this, _printer, run, m => _status.Text = m)) DialogResult = true;
+                if (await Send(this, _printer, run, m => _status.Text = m, !ExactReprint)) DialogResult = true;
             }
             catch (Exception ex) { _status.Text = ex.Message; }
             finally { print.IsEnabled = true; }
@@ -87,8 +100,9 @@ public sealed class PrintWindow : Window
         return new ComboBox { ItemsSource = choices, SelectedIndex = 0 };
     }
 
-    /// <summary>Prints the job on the chosen target and moves the counter on; false when nothing was sent.</summary>
-    internal static async Task<bool> Send(Window owner, ComboBox printer, PrintJob job, Action<string> status)
+    /// <summary>Prints the job on the chosen target and, unless told not to, moves the counter on;
+    /// false when nothing was sent.</summary>
+    internal static async Task<bool> Send(Window owner, ComboBox printer, PrintJob job, Action<string> status, bool moveCounter = true)
     {
         if (printer.SelectedItem is not PrinterChoice c) return false;
         var warnings = new List<string>();
@@ -107,6 +121,8 @@ public sealed class PrintWindow : Window
                 printed = job.TotalLabels;
                 break;
             default:
+                // A printer file is a finished print job, so it passes the same licence and edition checks.
+                if (!Edition.CanPrintDesign(owner, job.Design)) return false;
                 var profile = AppServices.DefaultPrinter() ?? new SelnoVex.Core.Printing.PrinterProfile();
                 var save = new SaveFileDialog { Filter = "Printer file (*.prn)|*.prn", FileName = job.Design.Name + ".prn" };
                 if (save.ShowDialog(owner) != true) return false;
@@ -114,7 +130,7 @@ public sealed class PrintWindow : Window
                 printed = job.TotalLabels;
                 break;
         }
-        CounterService.AfterPrint(job.TemplateId, job.Design, job.CounterStart, printed);
+        if (moveCounter) CounterService.AfterPrint(job.TemplateId, job.Design, job.CounterStart, printed);
         if (warnings.Count > 0) MessageBox.Show(owner, string.Join("\n", warnings.Distinct()), "Printed with warnings");
         MainWindow.Toast($"{printed} label{(printed == 1 ? "" : "s")} printed");
         return true;

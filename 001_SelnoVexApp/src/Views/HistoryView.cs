@@ -139,7 +139,7 @@ public sealed class HistoryView : UserControl
                     CounterStart = CounterService.Next(entry.TemplateId, fresh)
                 };
             }
-            var dialog = new Dialogs.PrintWindow(job) { Owner = Window.GetWindow(this) };
+            var dialog = new Dialogs.PrintWindow(job) { Owner = Window.GetWindow(this), ExactReprint = !currentDesign };
             // History is reloaded only when the print dialog returns true, so a cancelled dialog
             // leaves the list as it was.
             if (dialog.ShowDialog() == true) Refresh();
