@@ -104,7 +104,7 @@ public sealed class ImportWindow : Window
         // Right: a sample of the file.
         var preview = new DataGrid { AutoGenerateColumns = false, IsReadOnly = true, ItemsSource = table.Rows.Take(30).ToList() };
         foreach (var c in table.Columns)
-            preview.Columns.Add(new DataGridTextColumn { Header = c.Replace("_", "__"), Binding = new System.Windows.Data.Binding("[" + c + "]") });
+            preview.Columns.Add(new DataGridTextColumn { Header = c.Replace("_", "__"), Binding = new System.Windows.Data.Binding("[" + c.Replace("^", "^^").Replace("[", "^[").Replace("]", "^]").Replace(",", "^,") + "]") });
         var side = new DockPanel();
         var sideLabel = new TextBlock { Text = "FIRST ROWS IN THE FILE", Style = (Style)FindResource("H2"), Margin = new Thickness(0, 0, 0, 6) };
         DockPanel.SetDock(sideLabel, Dock.Top);
