@@ -265,6 +265,10 @@ public sealed class PdfLabelsWindow : Window
             _pdf = File.ReadAllBytes(file);
             _file = file;
             _fileText.Text = Path.GetFileName(file);
+            _items.Clear();
+            _previews.Children.Clear();
+            _empty.Visibility = Visibility.Visible;
+            UpdateButton();
             Load();
         }
         catch (System.Exception ex)
@@ -341,9 +345,14 @@ public sealed class PdfLabelsWindow : Window
             var stock = Stock;
             foreach (var item in _items)
             {
+                item.Bitmap = null;
+                item.Picture.Source = null;
+            }
+            foreach (var item in _items)
+            {
                 // The image stored on the item is used both for the preview and for printing. A
-                // label that throws here stops the loop, and every label after it keeps its
-                // earlier image.
+                // label that throws here stops the loop, and every label after it is left without
+                // an image.
                 item.Bitmap = PdfLabels.MakeLabel(_pdf, item.Region, stock, Dpi, rotate, (int)_dark.Value, 1.5);
                 item.Picture.Source = Rasterizer.ToBitmapSource(item.Bitmap);
             }
