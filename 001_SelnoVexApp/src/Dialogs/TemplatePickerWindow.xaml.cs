@@ -419,7 +419,7 @@ public partial class TemplatePickerWindow : Window
         // Hidden rather than Collapsed, so the panel keeps its space and the list doesn't shift.
         DetailPanel.Visibility = item == null ? Visibility.Hidden : Visibility.Visible;
         DetailPro.Visibility = item?.Locked == true ? Visibility.Visible : Visibility.Collapsed;
-        if (!_saved) OkButton.Content = item?.Locked == true ? "Unlock with Pro…" : "Open";
+        if (!_saved) OkButton.Content = item?.Locked == true ? "Unlock with Pro…" : "Use this design";
         if (item == null) return;
         DetailImage.Source = item.Thumb;
         // Resets the frame to 200 each time, because the A4 branch below raises it to 300.
