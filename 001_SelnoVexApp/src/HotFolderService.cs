@@ -165,9 +165,13 @@ public sealed class HotFolderService
 
     private string MoveTo(string path, string sub)
     {
-        // The yyyyMMdd-HHmmss prefix keeps repeated file names apart. A failed move is ignored and
-        // the intended path is still returned, so the .log is named from that path.
-        string dest = Path.Combine(Folder!, sub, DateTime.Now.ToString("yyyyMMdd-HHmmss") + "_" + Path.GetFileName(path));
+        // The yyyyMMdd-HHmmss prefix, with a counter added when needed, keeps repeated file names
+        // apart. A failed move is ignored and the intended path is still returned, so the .log is
+        // named from that path.
+        string stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
+        string dest = Path.Combine(Folder!, sub, stamp + "_" + Path.GetFileName(path));
+        for (int i = 1; File.Exists(dest); i++)
+            dest = Path.Combine(Folder!, sub, $"{stamp}-{i}_{Path.GetFileName(path)}");
         try { File.Move(path, dest); } catch { }
         return dest;
     }
