@@ -462,9 +462,9 @@ public static class LabelRenderer
         if (!o.ColourImages)                                     // mono stock or mono screen
         {
             line = ColorUtil.Luminance(line) < 220 ? Colors.Black : Colors.White;
-            // Fills use a lower threshold than lines, and a light fill is dropped, not drawn
-            // white.
-            fill = fill.HasValue && ColorUtil.Luminance(fill.Value) < 160 ? Colors.Black : null;
+            // A Filled shape follows its line; other fills use a lower threshold than lines, and
+            // a light fill is dropped, not drawn white.
+            fill = (s.Filled && line == Colors.Black) || (fill.HasValue && ColorUtil.Luminance(fill.Value) < 160) ? Colors.Black : null;
         }
         var lineBrush = ColorUtil.Brush(line);
         var fillBrush = fill == null ? null : ColorUtil.Brush(fill.Value);
