@@ -21,6 +21,7 @@ public static class UpdateService
     /// Set for the whole check and cleared in finally, including when the check throws.
     /// </summary>
     private static bool _busy;
+    private static readonly object _busyLock = new();
 
     /// <summary>
     /// Any failure creating the manager or reading its state reports false (or a null version)
@@ -33,8 +34,11 @@ public static class UpdateService
     {
         // In quiet mode every outcome except a finished download returns null, so callers can show
         // whatever comes back.
-        if (_busy) return quiet ? null : "Already checking for updates…";
-        _busy = true;
+        lock (_busyLock)
+        {
+            if (_busy) return quiet ? null : "Already checking for updates…";
+            _busy = true;
+        }
         try
         {
             var mgr = new UpdateManager(FeedUrl);
@@ -51,7 +55,7 @@ public static class UpdateService
             return $"Version {info.TargetFullRelease.Version} is ready. It installs the next time you start SelnoVex Designer.";
         }
         catch (Exception ex) { App.Log("Update check: " + ex.Message); return quiet ? null : "Could not check for updates: " + ex.Message; }
-        finally { _busy = false; }
+        finally { lock (_busyLock) _busy = false; }
     }
 
     public static void StartBackgroundCheck()
