@@ -1816,8 +1816,8 @@ public partial class DesignerView
                 case Key.L: ToggleLock(); break;
                 case Key.R: RotateSel(shift); break;
                 case Key.D0: case Key.NumPad0: ZoomFit(); break;
-                case Key.Add: case Key.OemPlus: SetZoom(Canvas.Zoom * 1.25); break;
-                case Key.Subtract: case Key.OemMinus: SetZoom(Canvas.Zoom / 1.25); break;
+                case Key.Add: case Key.OemPlus: _autoFit = false; SetZoom(Canvas.Zoom * 1.25); break;
+                case Key.Subtract: case Key.OemMinus: _autoFit = false; SetZoom(Canvas.Zoom / 1.25); break;
                 case Key.OemOpenBrackets: MoveLayer(-1, shift); break;  // [ back, { bottom
                 case Key.OemCloseBrackets: MoveLayer(1, shift); break;  // ] up, } top
                 default: return;
