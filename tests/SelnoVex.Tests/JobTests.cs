@@ -109,6 +109,7 @@ public class JobTests
     {
         var ean = BarcodeService.Encode(Symbology.EAN13, "501234567890");
         Assert.Null(ean.Error);
+        Assert.NotNull(BarcodeService.Encode(Symbology.EAN13_AddOn5, "501234567890 １２３４５").Error);
         var code = ScaleBarcode.Build("02IIIIVPPPPPC", "1234", 4.56m, 380);
         Assert.Equal(13, code.Length);
         var (item, total, _, priceOk, _) = ScaleBarcode.Decode("02IIIIVPPPPPC", code);

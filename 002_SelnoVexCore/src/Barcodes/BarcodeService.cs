@@ -100,7 +100,7 @@ public static class BarcodeService
             case Symbology.EAN13_AddOn5:
             {
                 // "0212040006786 01234", 13 digits of product code then 5 add-on digits
-                var m = Regex.Match(data.Replace(" ", "|").Replace("+", "|"), @"^(\d{12,13})\|+(\d{5})$");
+                var m = Regex.Match(data.Replace(" ", "|").Replace("+", "|"), @"^(\d{12,13})\|+([0-9]{5})$");
                 if (!m.Success)
                     return (null, "EAN-13 + 5 needs the 13-digit code, a space and 5 add-on digits, e.g. 0212040006786 01234");
                 var (d, err) = Gtin(m.Groups[1].Value, 13, "EAN-13");
