@@ -87,6 +87,7 @@ public class JobTests
         var table = TableReader.ParseCsv("name,price\nPear,1.20\n");
         var row = table.Rows[0];
         Assert.Equal("Pear costs 1.20", FieldEngine.Fill("{name} costs {price}", FieldContext.For(row)));
+        Assert.Equal("-", FieldEngine.Fill("{was_price|default:-}", FieldContext.For(row)));
     }
 
     [Fact]

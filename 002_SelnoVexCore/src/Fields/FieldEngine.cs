@@ -76,7 +76,8 @@ public static class FieldEngine
         // to right.
         var parts = body.Split('|');
         object? value = Resolve(parts[0].Trim(), ctx);
-        if (value == null) return null;
+        if (value == null && !parts.Skip(1).Any(p => p.Trim().StartsWith("default:", StringComparison.OrdinalIgnoreCase))) return null;
+        value ??= "";
 
         for (int i = 1; i < parts.Length; i++)
             value = ApplyFilter(value, parts[i].Trim(), ctx);
