@@ -85,7 +85,8 @@ public sealed class RollPreset
                         + (s.Columns > 1 ? $", {s.Columns} across" : "");
         string msg = $"This label is {wanted}, but {printerName} has {SizeText} labels loaded (\"{this}\").";
         // For example, a 30 × 50 label against a 50 × 30 roll adds the turn-round hint.
-        if (Math.Abs(s.WidthMm - HeightMm) <= 1 && Math.Abs(s.HeightMm - WidthMm) <= 1)
+        if (Math.Abs(s.WidthMm - HeightMm) <= 1 && Math.Abs(s.HeightMm - WidthMm) <= 1
+            && !(Math.Abs(s.WidthMm - WidthMm) <= 1 && Math.Abs(s.HeightMm - HeightMm) <= 1))
             msg += " The sizes are the same turned round: check which way the label is designed.";
         return msg;
     }
