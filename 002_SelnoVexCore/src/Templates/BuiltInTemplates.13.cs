@@ -70,7 +70,7 @@ public static partial class BuiltInTemplates
     {
         var doc = Doc("Nuts fixed-weight bag 58×40", WeighCategory, 58, 40, WeighSample);
         doc.Elements.Add(T("Product name", "{name}", 2, 1.2, 54, 7, 12, bold: true, fit: TextFit.WrapAndShrink));
-        doc.Elements.Add(T("Nominal", "{nominal}", 2, 8.5, 22, 7, 14, bold: true));
+        doc.Elements.Add(T("Nominal", "{nominal}", 2, 8.5, 18, 7, 14, bold: true));
         // Set up directly so it can use a symbol font for the ℮ glyph and Fit None, which keeps
         // the glyph at 14 pt instead of fitting it to the box. It prints only when the estimark
         // field has data.
