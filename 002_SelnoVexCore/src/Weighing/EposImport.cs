@@ -26,6 +26,8 @@ namespace SelnoVex.Core.Weighing
         /// </summary>
         public sealed record Result(int Rows, int Added, int Updated, int PriceChanges, string File);
 
+        private static readonly object AuditGate = new();
+
         /// <summary>
         /// Import one export file: upsert the products, count the price changes
         /// the upsert recorded in the audit trail, and log the import there.
@@ -59,17 +61,20 @@ namespace SelnoVex.Core.Weighing
             // Audit entries are read from one second before the upsert to a minute after it, and
             // every "Price change" entry in that window is counted, up to the 5000 the query asks
             // for.
-            var since = DateTime.Now.AddSeconds(-1);
-            var oldUser = db.AuditUser;
-            // Swapping the database's AuditUser puts the import user on the upsert's own audit
-            // entries; the finally restores the previous user even when the upsert throws.
-            db.AuditUser = string.IsNullOrWhiteSpace(user) ? "EPOS import" : user;
-            int added, updated;
-            try { (added, updated) = db.UpsertProducts(products); }
-            finally { db.AuditUser = oldUser; }
+            int added, updated, priceChanges;
+            lock (AuditGate)
+            {
+                var since = DateTime.Now.AddSeconds(-1);
+                var oldUser = db.AuditUser;
+                // Swapping the database's AuditUser puts the import user on the upsert's own audit
+                // entries; the finally restores the previous user even when the upsert throws.
+                db.AuditUser = string.IsNullOrWhiteSpace(user) ? "EPOS import" : user;
+                try { (added, updated) = db.UpsertProducts(products); }
+                finally { db.AuditUser = oldUser; }
 
-            var priceChanges = db.ListAudit(since, DateTime.Now.AddMinutes(1), 5000)
-                .Count(a => a.Action == "Price change");
+                priceChanges = db.ListAudit(since, DateTime.Now.AddMinutes(1), 5000)
+                    .Count(a => a.Action == "Price change");
+            }
 
             db.AddAudit(user ?? "EPOS import", "EPOS import",
                 $"{Path.GetFileName(path)}: {table.Rows.Count} rows, {added} added, {updated} updated, {priceChanges} price changes");
