@@ -165,6 +165,9 @@ public class JobTests
         var wp = new WeighProduct(product);
         var pack = PackCalculator.Calculate(wp, r.NetG, 0, new StationSettings(), DateTime.Now);
         Assert.Equal(Math.Round(r.NetG / 1000m * 10m, 2), pack.Total);
+        product.SetField("price_per_kg", "12.25");
+        var row = PackCalculator.LabelRow(product, PackCalculator.Calculate(wp, r.NetG, 0, new StationSettings(), DateTime.Now), 1, "", "£", "");
+        Assert.Equal("£1.23/100g", row["price_per_100g"]);
 
         var db = new Database(TempFile(".db"));
         db.AddPack(new PackRecord { ProductName = "Beef", NetG = pack.NetG, Total = pack.Total, Time = DateTime.Now });

@@ -283,7 +283,7 @@ public static class PackCalculator
         row["tare_g"] = r.TareG.ToString("0", CultureInfo.InvariantCulture);
         row["price_per_kg"] = r.ShowPrice && r.PricePerKg != null ? Money(r.PricePerKg) + "/kg" : "";
         // Example: 12.50 per kg gives 1.25 per 100 g.
-        row["price_per_100g"] = r.ShowPrice && r.PricePerKg != null ? Money(Math.Round(r.PricePerKg.Value / 10m, 2)) + "/100g" : "";
+        row["price_per_100g"] = r.ShowPrice && r.PricePerKg != null ? Money(Math.Round(r.PricePerKg.Value / 10m, 2, MidpointRounding.AwayFromZero)) + "/100g" : "";
         row["total_price"] = r.ShowPrice ? Money(r.Total) : "";
         // total_pence is filled even when the price is hidden, so 4.34 always gives "434".
         row["total_pence"] = r.Total == null ? "" : ((long)Math.Round(r.Total.Value * 100)).ToString(CultureInfo.InvariantCulture);
