@@ -60,7 +60,7 @@ namespace SelnoVex.Core.Weighing
         private readonly object _lock = new();
         private IScaleDriver _driver;
         private ScaleSettings _settings = new();
-        private Thread _thread;
+        private volatile Thread _thread;
         /// <summary>
         /// Volatile so that the false written by Stop is seen by the running loop.
         /// </summary>
@@ -132,7 +132,8 @@ namespace SelnoVex.Core.Weighing
 
         private void Loop()
         {
-            while (_run)
+            var me = Thread.CurrentThread;
+            while (_run && _thread == me)
             {
                 try
                 {
@@ -144,7 +145,7 @@ namespace SelnoVex.Core.Weighing
                     }
                     Publish(new ScaleStatus { Connected = true, Message = "Waiting for the scale…" });
                     var lastData = DateTime.Now;
-                    while (_run)
+                    while (_run && _thread == me)
                     {
                         Action<IScaleDriver>[] cmds;
                         // The queue is copied and cleared under the lock so callers can keep
@@ -171,6 +172,7 @@ namespace SelnoVex.Core.Weighing
                 }
                 catch (Exception ex)
                 {
+                    if (_thread != me) break;
                     Publish(new ScaleStatus { Connected = false, Error = ex.Message });
                     lock (_lock) { try { _driver?.Dispose(); } catch { } _driver = null; }
                     // Waits up to 3 s in 100 ms steps so a Stop during the wait is noticed
@@ -324,12 +326,17 @@ namespace SelnoVex.Core.Weighing
         /// </summary>
         public Task<(bool ok, string message)> SetUnitPriceAsync(decimal perKg)
         {
-            // The task completes only when the scale thread runs the queued command.
+            // The task completes only when the scale thread runs the queued command; a driver
+            // that throws completes it with false.
             var tcs = new TaskCompletionSource<(bool, string)>();
             Queue(d =>
             {
-                bool ok = d.SetUnitPrice(perKg, out string err);
-                tcs.TrySetResult((ok, err));
+                try
+                {
+                    bool ok = d.SetUnitPrice(perKg, out string err);
+                    tcs.TrySetResult((ok, err));
+                }
+                catch (Exception e) { tcs.TrySetResult((false, e.Message)); }
             });
             return tcs.Task;
         }
