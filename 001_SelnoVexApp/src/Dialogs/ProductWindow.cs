@@ -582,7 +582,7 @@ public sealed class ProductWindow : Window
         // The price-per-kg field is made `Hidden` rather than collapsed, so the tare field stays
         // in its column. For a fixed pack, tare shows beside an empty gap, above the pack weight
         // row.
-        if (((Panel)_weighedPanel).Children[0] is Grid g && g.Children.Count > 0)     // per kg only applies to weighed goods
+        if (_weighedPanel.Children[0] is Grid g && g.Children.Count > 0)     // per kg only applies to weighed goods
             g.Children[0].Visibility = v == "weighed" ? Visibility.Visible : Visibility.Hidden;
     }
 

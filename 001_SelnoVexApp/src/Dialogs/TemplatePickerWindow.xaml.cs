@@ -106,7 +106,7 @@ public partial class TemplatePickerWindow : Window
         // keeps the database's listing order.
         SortBox.ItemsSource = saved
             ? new[] { "Category", "Name A–Z", "Smallest first", "Largest first", "Last changed" }
-            : (System.Collections.IEnumerable)SortChoices;
+            : SortChoices;
         SortBox.SelectedIndex = 0;
         // Only from here on may events rebuild the list, and Load then runs once with every
         // control filled.

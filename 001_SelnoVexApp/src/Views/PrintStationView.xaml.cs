@@ -64,7 +64,7 @@ public partial class PrintStationView : UserControl
         // station_template setting, then none. If the setting is missing or doesn't parse, id is
         // null, nothing matches and the first visible card is chosen.
         long? id = lastId
-                  ?? (long.TryParse(AppServices.Db.GetSetting("station_template", null), out var s) ? (long?)s : null);
+                  ?? (long.TryParse(AppServices.Db.GetSetting("station_template", null), out var s) ? s : null);
         // Only cards left visible by the template search can match. If the remembered design is
         // filtered out, the first visible card wins.
         Templates.SelectedItem = Templates.Items.Cast<PickItem>().FirstOrDefault(i => (long)i.Tag == id)

@@ -1114,7 +1114,7 @@ CREATE INDEX IF NOT EXISTS ix_audit_ts ON audit(ts);
             a["$uq"].Value = V(p.UnitQty); a["$unit"].Value = V(p.Unit); a["$ing"].Value = V(p.Ingredients); a["$all"].Value = V(p.Allergens);
             a["$cat"].Value = V(p.Category); a["$sup"].Value = V(p.Supplier); a["$extra"].Value = p.ExtraJson; a["$upd"].Value = now;
             // PriceChanged is kept from the input, and an unset value is written as NULL.
-            a["$pc"].Value = p.PriceChanged is { } pc ? Iso(pc) : (object)DBNull.Value;
+            a["$pc"].Value = p.PriceChanged is { } pc ? Iso(pc) : DBNull.Value;
             cmd.ExecuteNonQuery();
         }
         // Nothing is visible to other connections until this commit.

@@ -123,7 +123,7 @@ public static class FieldEngine
                     _ => baseDate.AddDays(n)
                 };
             }
-            return kind == "now" && !dm.Groups[2].Success ? new NowValue(baseDate) : (object)baseDate;
+            return kind == "now" && !dm.Groups[2].Success ? new NowValue(baseDate) : baseDate;
         }
 
         if (lower == "counter")
