@@ -19,7 +19,7 @@ namespace SelnoVex.Core.Templates
     /// </summary>
     public static partial class BuiltInTemplates
     {
-#if false // Repeat of a member declared with its value in BuiltInTemplates.14.cs; a partial class can hold it once, so this copy stays out of the build.
+#if false // Repeat of a member declared with its value in BuiltInTemplates.Gallery.cs; a partial class can hold it once, so this copy stays out of the build.
         /// <summary>
         /// The shops a template belongs to (e.g. "Grocery &amp; convenience"). Some templates
         /// appear in several shops, and those carry more than one tag.
@@ -535,7 +535,7 @@ namespace SelnoVex.Core.Templates
                                           + "Chicken Tikka Wrap,\"Tortilla wrap (**wheat** flour, water, rapeseed oil, salt), chicken tikka (chicken, **yoghurt** (**milk**), spices), lettuce, mint sauce (**milk**).\",452,4.25\n"
                                           + "Egg & Cress Sandwich,\"Malted bread (**wheat** flour, water, **barley** malt, yeast, salt), free range **egg**, mayonnaise (**egg**, rapeseed oil, **mustard**), cress.\",318,3.50";
 
-#if false // Repeat of a member declared with its value in BuiltInTemplates.14.cs; a partial class can hold it once, so this copy stays out of the build.
+#if false // Repeat of a member declared with its value in BuiltInTemplates.Gallery.cs; a partial class can hold it once, so this copy stays out of the build.
         private static readonly string[] Allergens14;
 #endif
 
@@ -656,7 +656,7 @@ namespace SelnoVex.Core.Templates
                                            "Lamb Leg Steaks,452 g,0.452,452,000452,£14.99/kg,£6.78,26/10/2026,30/10/2026,,Use by,30/10/2026,261026-1204,000123,0212040006786,,,Origin: UK,Keep refrigerated below 5°C,,,,Halal,Staff 1,95011015300038,\n" +
                                            "Cola Bottles,250 g,0.250,250,000250,£9.90/kg,£2.48,26/10/2026,,26/04/2027,Best before,26/04/2027,261026-3001,000124,0230013002481,\"Glucose syrup, sugar, **gelatine**, citric acid, flavouring\",,,Store in a cool dry place,℮,250 g,,Contains gelatine,Staff 1,95011015300038,";
 
-#if false // Repeat of a member declared with its value in BuiltInTemplates.14.cs; a partial class can hold it once, so this copy stays out of the build.
+#if false // Repeat of a member declared with its value in BuiltInTemplates.Gallery.cs; a partial class can hold it once, so this copy stays out of the build.
         /// <summary>
         /// The galleries exposed to callers. It is a get-only static auto-property with no
         /// initializer, so it can only be assigned in the static constructor.

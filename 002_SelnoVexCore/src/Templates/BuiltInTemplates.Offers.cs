@@ -273,7 +273,7 @@ public static partial class BuiltInTemplates
         return d;
     }
 
-#if false // Repeat of ShopTypes, which BuiltInTemplates.14.cs declares with other shop names (the ones ShopTags and CategoryShops use); a member can stand once, so this copy stays out of the build.
+#if false // Repeat of ShopTypes, which BuiltInTemplates.Gallery.cs declares with other shop names (the ones ShopTags and CategoryShops use); a member can stand once, so this copy stays out of the build.
     /// <summary>The shop types offered when picking designs for a shop.</summary>
     public static IReadOnlyList<string> ShopTypes { get; } =
         new[] { ShopGrocery, "Food & drink", "Fashion & accessories", "Gift shop", "Book shop", "Pharmacy", "Electronics", "Garden centre" };
