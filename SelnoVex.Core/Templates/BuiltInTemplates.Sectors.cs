@@ -11,7 +11,7 @@ using System.Linq;
 using SelnoVex.Core.Model;
 namespace SelnoVex.Core.Templates;
 
-/// <summary>Sector- and function-specific templates built on the v3 element set — the ones every shop asks for:
+/// <summary>Sector- and function-specific templates — the ones every shop asks for:
 /// shelf labels, food prep (allergens/nutrition), bakery, ready meals, pizza boxes, takeaway stickers, size labels,
 /// product barcodes, weight/CLP labels, repair jobs, warranty seals, tray labels, and more.
 /// Placeholders are friendly field names; dates use the today±N tokens (so labels stay current) plus a few seeded
