@@ -118,7 +118,7 @@ public sealed class Dialog06Parser(ScaleSettings s) : IScaleParser
     public byte[]? ClearTareCommand => null;
 
     /// <summary>The scale's answer to the last unit price seen in a Feed: true ACK, false NAK.</summary>
-    public bool? LastAck { get; private set; }
+    public bool? LastAck { get; internal set; }
 
     /// <summary>Record 01 with the price per kilogram in pence, six digits.</summary>
     public static byte[] UnitPriceRecord(decimal pricePerKg)

@@ -133,9 +133,10 @@ public sealed class SerialScale : IScaleDriver, IDisposable
 
         try
         {
-            // Old input is cleared so that any acknowledgement seen afterwards belongs to this
-            // price.
+            // Old input and the last answer are cleared so that any acknowledgement seen afterwards
+            // belongs to this price.
             _port!.DiscardInBuffer();
+            dlg.LastAck = null;
             Send(Dialog06Parser.UnitPriceRecord(pricePerKg));
 
             var sw = Stopwatch.StartNew();
